@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace TAC_PC_UI
+{
+    public partial class App : Application
+    {
+    }
+}
