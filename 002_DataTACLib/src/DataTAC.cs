@@ -120,13 +120,13 @@ namespace DataTACLib
         protected Dictionary<string, string> m_mapInternalParameters = new Dictionary<string, string>();
 
         /// <summary>
-        /// The directory comes from the assembly CodeBase; the "file:\" prefix is removed so it can
-        /// be used as a file system path.
+        /// The directory comes from the assembly CodeBase; the "file:\" prefix (or "file:" under
+        /// Mono) is removed so it can be used as a file system path.
         /// </summary>
         public DataTAC()
         {
-            if (m_sDirApp.IndexOf("file:\\") == 0)
-                m_sDirApp = m_sDirApp.Remove(0, 6);
+            if (m_sDirApp.IndexOf("file:") == 0) // "file:\" on Windows, "file:" under Mono
+                m_sDirApp = m_sDirApp.Remove(0, m_sDirApp.IndexOf("file:\\") == 0 ? 6 : 5);
 
             MODBUS_MASTER = true;
             m_timerWaitMaster.Tick += new EventHandler(timerWaitMaster_Tick);
@@ -3467,7 +3467,7 @@ namespace DataTACLib
 
                     sExpression = String.Format("{0}{1}{2}", sAvant, dResult, sApres);
                 }
-                else
+                else if (pos < 0)
                 {// we replce #40039 by the value take in the m_modbusRead if data available in the cb
                     // No operator is left. A remaining '#' term is replaced by an internal
                     // parameter of that name if one is set, or else by the register value (two
