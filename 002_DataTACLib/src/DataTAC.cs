@@ -2896,7 +2896,8 @@ namespace DataTACLib
                 }
 
                 m_arRegToSaveStart.Add(m_arRegToSave[nStart]);
-                m_arRegToSaveEnd.Add(m_arRegToSave[nEnd]);
+                // A run that ends on a 32-bit entry ends on its high word, so that word is read too.
+                m_arRegToSaveEnd.Add((ushort)(m_arRegToSave[nEnd] + (m_mapRegisterToType.ContainsKey(m_arRegToSave[nEnd]) ? 1 : 0)));
             }
         }
 

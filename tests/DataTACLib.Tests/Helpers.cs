@@ -43,6 +43,19 @@ namespace DataTACLib.Tests
         public FolderDataTAC(string sDir) { m_sDirApp = sDir; }
         public string DirApp { get { return m_sDirApp; } }
         public List<ushort> RegistersToSave { get { return m_arRegToSave; } }
+
+        /// <summary>Moves every pending read and write this many seconds into the past.</summary>
+        public void Age(int nSeconds)
+        {
+            foreach (var map in new[] { m_mapRegisterToTimeRead, m_mapRegisterToTimeWrite })
+                foreach (var nRegister in new List<ushort>(map.Keys))
+                    map[nRegister] = map[nRegister].AddSeconds(-nSeconds);
+        }
+
+        public bool IsPending(ushort nRegister)
+        {
+            return m_mapRegisterToTimeRead.ContainsKey(nRegister) || m_mapRegisterToTimeWrite.ContainsKey(nRegister) || m_arRegistersToWrite.Contains(nRegister);
+        }
     }
 
     public class FolderDataQC : DataQC

@@ -1,0 +1,158 @@
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+namespace DataTACLib.Tests
+{
+    /// <summary>DataTAC and DataQC against the board stand-in over Modbus TCP.</summary>
+    public class BoardTests
+    {
+        static BoardSession<FolderDataTAC> TacSession()
+        {
+            return new BoardSession<FolderDataTAC>(dir => new FolderDataTAC(dir));
+        }
+
+        [Fact]
+        public void IdentifiesTheBoard()
+        {
+            using (var session = TacSession())
+            {
+                session.Connect();
+                var dataTAC = session.DataTAC;
+                Assert.Equal(DataTAC.TYPE_CB.TAC6, dataTAC.GetTypeCB());
+                Assert.Equal(new short[] { 2, 10, 3, 7 }, new[] { dataTAC.m_versionTAC.VER_MAJ, dataTAC.m_versionTAC.VER_MIN, dataTAC.m_versionTAC.VER_REV, dataTAC.m_versionTAC.VER_BUILD });
+                Assert.Equal(10205, dataTAC.m_versionTAC.GetNumVerBoot());
+                Assert.Equal("00123456789A0001", dataTAC.m_versionTAC.GetSerialNumberFromRegisters());
+                Assert.False(dataTAC.IsBoardSNNull());
+            }
+        }
+
+        [Fact]
+        public void PollsTheReadGroupsThroughTheTypedGetters()
+        {
+            using (var session = TacSession())
+            {
+                session.Set(40155, 215); // T1
+                session.Set(40065, 1200); session.Set(40066, 150); session.Set(40067, 55); session.Set(40068, 2300); // supply fan
+                session.Set(41150, 730); // day 2, slot 3 starts 07:30
+                session.Set(41804, 1); session.Set(41805, 10); session.Set(41806, 30); session.Set(41807, 4); // heating season
+                session.Set(40400, 5); session.Set(40401, 45); session.Set(40402, 13); session.Set(40403, 24); session.Set(40404, 12); session.Set(40405, 2026); session.Set(40406, 3);
+                session.Connect();
+                var dataTAC = session.DataTAC;
+                dataTAC.ReadGroupST(true);
+                dataTAC.ReadGroupIO(true);
+                dataTAC.ReadGroupBS(true);
+                dataTAC.ReadGroupTS(true, 3, 2);
+                dataTAC.ReadGroupSM(true);
+
+                short s = 0, m = 0, h = 0, d = 0, mo = 0, y = 0, wd = 0;
+                Assert.True(session.RunUntil(() => dataTAC.GetTimeCB(ref s, ref m, ref h, ref d, ref mo, ref y, ref wd) && dataTAC.GetT1() > 0
+                    && dataTAC.GetSeasonPeriod(DataTAC.SEASON_FEATURE.HEATING, ref d, ref mo, ref d, ref mo) && dataTAC.GetTimeSlotHour(ref h, 3, 2)));
+
+                Assert.Equal(21.5, dataTAC.GetT1());
+                short nFlow = 0, nPa = 0, nPWM = 0, nRPM = 0;
+                dataTAC.GetFanInfo(1, ref nFlow, ref nPa, ref nPWM, ref nRPM);
+                Assert.Equal(new short[] { 1200, 150, 55, 2300 }, new[] { nFlow, nPa, nPWM, nRPM });
+                Assert.True(dataTAC.GetTimeSlotHour(ref h, 3, 2) && dataTAC.GetTimeSlotMinute(ref m, 3, 2));
+                Assert.Equal(new short[] { 7, 30 }, new[] { h, m });
+                short nDayStart = 0, nMonthStart = 0, nDayEnd = 0, nMonthEnd = 0;
+                Assert.True(dataTAC.GetSeasonPeriod(DataTAC.SEASON_FEATURE.HEATING, ref nDayStart, ref nMonthStart, ref nDayEnd, ref nMonthEnd));
+                Assert.Equal(new short[] { 1, 10, 30, 4 }, new[] { nDayStart, nMonthStart, nDayEnd, nMonthEnd });
+                Assert.True(dataTAC.GetTimeCB(ref s, ref m, ref h, ref d, ref mo, ref y, ref wd));
+                Assert.Equal(new short[] { 5, 45, 13, 24, 12, 2026, 3 }, new[] { s, m, h, d, mo, y, wd });
+            }
+        }
+
+        [Fact]
+        public void AQueuedWriteIsConfirmedAndSeenOnTheBoard()
+        {
+            using (var session = TacSession())
+            {
+                session.Connect();
+                var dataTAC = session.DataTAC;
+                dataTAC.SetHeatSP(22.5);
+                Assert.True(session.RunUntil(() => !dataTAC.IsPending(40425)));
+                Assert.Equal(225, session.Board.Get(40425));
+                double dSP = 0;
+                Assert.True(dataTAC.GetHeatSP(ref dSP));
+                Assert.Equal(22.5, dSP);
+            }
+        }
+
+        [Fact]
+        public void ARegisterTheBoardRefusesIsReportedByCheckReadModbusTimeout()
+        {
+            using (var session = TacSession())
+            {
+                for (ushort n = 40300; n < 40305; n++)
+                    session.Board.Registers.Remove(n); // the alarm block, read on every pass
+                session.Connect();
+                var dataTAC = session.DataTAC;
+                Assert.True(session.RunUntil(() => dataTAC.IsPending(40300)));
+
+                var arFailed = new Queue<ushort>();
+                for (int nCheck = 0; nCheck < 3; nCheck++)
+                {
+                    dataTAC.Age(7);
+                    Assert.True(dataTAC.CheckReadModbusTimeout(ref arFailed)); // retried
+                    session.Settle();
+                }
+                dataTAC.Age(7);
+                Assert.False(dataTAC.CheckReadModbusTimeout(ref arFailed));
+                Assert.Equal(new ushort[] { 40300, 40301, 40302, 40303, 40304 }, arFailed.ToArray());
+            }
+        }
+
+        [Fact]
+        public void QcRestoresTheParametersAfterTheQc()
+        {
+            using (var session = new BoardSession<FolderDataQC>(dir => new FolderDataQC(dir)))
+            {
+                session.Set(40518, 350);
+                session.Connect();
+                var dataQC = session.DataTAC;
+                dataQC.ForceBypassOpen(); // 40223 = 1, restored to 0
+                Assert.True(dataQC.SetPreheaterSetpoint(true)); // 40518 = 400, its value read first
+                Assert.True(session.RunUntil(() => session.Board.Get(40518) == 400 && session.Board.Get(40223) == 1));
+
+                string sStepID = "", sMessage = "";
+                Assert.True(dataQC.RestoreParamAfterQC(ref sStepID, ref sMessage));
+                int nRegisterFailed = 0, nExpected = 0, nRead = 0;
+                Assert.True(session.RunUntil(() => dataQC.CheckRestoredValues(ref nRegisterFailed, ref nExpected, ref nRead)));
+                Assert.Equal(350, session.Board.Get(40518));
+                Assert.Equal(0, session.Board.Get(40223));
+            }
+        }
+
+        [Fact]
+        public void QcReadsTheRegistersToSaveThenSavesThem()
+        {
+            string sConfig = "<RegistersToSave><R Num=\"40005\" Desc=\"Major\"/></RegistersToSave>"
+                + "<WritableRegistersToSaveAfterQC><R Num=\"40500\" Desc=\"Setpoint\"/><R Num=\"40540\" Desc=\"Hours\" Type_32=\"1\"/></WritableRegistersToSaveAfterQC>";
+            using (var session = new BoardSession<FolderDataQC>(dir => new FolderDataQC(dir), sConfig))
+            {
+                session.Set(40500, 123); session.Set(40540, 1); session.Set(40541, 2);
+                session.Connect();
+                var dataQC = session.DataTAC;
+                Assert.True(session.RunUntil(() => { dataQC.ReadRegistersToSaveAsynchronous(); return dataQC.ReadyToSaveWrittableRegisters(); }, false));
+
+                Assert.True(dataQC.SaveRegisters(session.Folder.File("saved.csv")));
+                string[] lines = File.ReadAllLines(session.Folder.File("saved.csv"));
+                Assert.StartsWith("SN;00123456789A0001;VS;2.10.3.7;", lines[0]);
+                Assert.Equal(new[] { "40005;Major;2", "40500;Setpoint;123", "40540;Hours;131073" }, new[] { lines[1], lines[2], lines[3] });
+            }
+        }
+
+        [Fact]
+        public void QcPrintsTheBoardsLabel()
+        {
+            using (var folder = new TestFolder())
+            using (var session = new BoardSession<FolderDataQC>(dir => new FolderDataQC(dir), "", "FileLabelQC=\"" + folder.File("label.txt") + "\""))
+            {
+                session.Connect();
+                session.DataTAC.PrintLabel();
+                Assert.Equal("CB4 TAC6\r\nCID 026006\r\nS:2.10.3 H:", File.ReadAllText(folder.File("label.txt")));
+            }
+        }
+    }
+}
