@@ -1323,6 +1323,7 @@ namespace DataTACLib
                     else
                     {// Stop retry and log failure
                         m_mapRegisterToRetryRead.Remove(nReg);
+                        mapRegisterToTimeRead.Remove(nReg);
 
                         arRegisterFailed.Enqueue(nReg);
                     }
@@ -1388,7 +1389,6 @@ namespace DataTACLib
 
                         m_modbus.RemoveRegisterValueReceived(Convert.ToUInt16(m_sModbusAddress), nReg);// To indicate that it is not arrived yet
 
-                        // If the register is no longer queued, 0 is written on the retry.
                         int nValueToSave = 0;
                         for (int i = 0; i < m_arRegistersToWrite.Count; i++)
                         {
@@ -1405,6 +1405,7 @@ namespace DataTACLib
                     else
                     {// Stop retry and log failure
                         m_mapRegisterToRetryWrite.Remove(nReg);
+                        m_mapRegisterToTimeWrite.Remove(nReg);
 
                         arRegisterFailed.Enqueue(nReg);
 

@@ -103,6 +103,80 @@ namespace DataTACLib.Tests
             }
         }
 
+        static int RequestsTo(BoardSession<FolderDataTAC> session, int nFunction, ushort nRegister)
+        {
+            lock (session.Board.Registers)
+                return session.Board.Requests.FindAll(r => r[0] == nFunction && r[1] == nRegister).Count;
+        }
+
+        [Fact]
+        public void AWriteTheBoardNeverConfirmsIsDroppedAndNotWrittenAgain()
+        {
+            using (var session = TacSession())
+            {
+                session.Set(40425, 200);
+                session.Board.Unanswered.Add(40425);
+                session.Connect();
+                var dataTAC = session.DataTAC;
+                dataTAC.SetHeatSP(22.5);
+
+                var arFailed = new Queue<ushort>();
+                for (int nCheck = 0; nCheck < 3; nCheck++)
+                {
+                    session.Settle();
+                    dataTAC.Age(6);
+                    Assert.True(dataTAC.CheckWriteModbusTimeout(ref arFailed)); // written again
+                }
+                session.Settle();
+                dataTAC.Age(6);
+                Assert.False(dataTAC.CheckWriteModbusTimeout(ref arFailed));
+                Assert.Equal(new ushort[] { 40425 }, arFailed.ToArray());
+                Assert.False(dataTAC.IsPending(40425));
+
+                int nWrites = RequestsTo(session, 6, 40425);
+                dataTAC.Age(6);
+                Assert.True(dataTAC.CheckWriteModbusTimeout(ref arFailed));
+                session.Settle();
+                Assert.Equal(nWrites, RequestsTo(session, 6, 40425));
+                Assert.Equal(200, session.Board.Get(40425));
+            }
+        }
+
+        [Fact]
+        public void AReadTheBoardNeverAnswersIsReportedOnceAndNoLongerRetried()
+        {
+            using (var session = TacSession())
+            {
+                session.Board.Unanswered.Add(41500);
+                session.Connect();
+                var dataTAC = session.DataTAC;
+                dataTAC.ReadGroupSL(true); // read once
+                Assert.True(session.RunUntil(() => dataTAC.IsPending(41500)));
+
+                var arFailed = new Queue<ushort>();
+                for (int nCheck = 0; nCheck < 3; nCheck++)
+                {
+                    session.Settle();
+                    dataTAC.Age(7);
+                    Assert.True(dataTAC.CheckReadModbusTimeout(ref arFailed)); // read again
+                }
+                session.Settle();
+                dataTAC.Age(7);
+                Assert.False(dataTAC.CheckReadModbusTimeout(ref arFailed));
+                Assert.Equal(new ushort[] { 41500 }, arFailed.ToArray());
+                Assert.False(dataTAC.IsPending(41500));
+
+                int nReads = RequestsTo(session, 3, 41500);
+                for (int nCheck = 0; nCheck < 4; nCheck++)
+                {
+                    dataTAC.Age(7);
+                    Assert.True(dataTAC.CheckReadModbusTimeout(ref arFailed));
+                    session.Settle();
+                }
+                Assert.Equal(nReads, RequestsTo(session, 3, 41500));
+            }
+        }
+
         [Fact]
         public void QcRestoresTheParametersAfterTheQc()
         {
