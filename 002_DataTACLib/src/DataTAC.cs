@@ -1725,6 +1725,27 @@ namespace DataTACLib
             return GetRegisterValueReceived(Convert.ToUInt16(m_sModbusAddress), 40614, ref nValue, !MODBUS_MASTER, true);
         }
 
+        /// <summary>Customer IDs that GetCustomerID returns and the program gives an icon of its own.</summary>
+        public enum CUSTOMER_ID
+        {
+            OEM_HYDRONIC_GENERIC = 0,
+            OEM_ZENRILIX,
+            OEM_EVTENEX,
+            OEM_GENERIC_DX,
+            OEM_HYDRONIC_FANCOIL,
+            OEM_GENERIC_DX_L,
+            OEM_GENERIC_DX_H,
+            OEM_GENERIC_FOOD,
+            OEM_HYDRONIC_FANCOIL_ZGP,
+        }
+
+        /// <summary>The fan numbers that the fan getters take: 1 supply, 3 exhaust.</summary>
+        public static class AIR_HANDLING_UNIT
+        {
+            public const Int16 SUPPLY = 1;
+            public const Int16 EXHAUST = 3;
+        }
+
         public Boolean GetCustomerID(ref Int32 nValue)
         {
             return GetRegisterValue(ref nValue, 44000, true);
@@ -1762,6 +1783,7 @@ namespace DataTACLib
             CAs,
             TQ,
             InitPa,
+            DEFROST, // the program's panel takes no input while the unit defrosts
         }
 
         public Boolean GetTimeSlotWorkingMode(ref OPERATING_MODE operatingMode, Int16 nIndexTimeSlot, Int16 nIndexDay)

@@ -51,7 +51,7 @@ namespace TAC_PC_UI
 
             // Once valid general data has arrived, the factory reset flag is set to done and the
             // regular communication timer takes over from this start-up timer.
-            m_dataTAC.FactoryResetDone = DataTAC.FACTORY_RESET.FACTORY_RESET_DONE;
+            m_dataTAC.FactoryResetDone = DataTAC.FACTORY_RESET.DONE;
             m_nQTickCheck = 0;
             m_timerCom.IsEnabled = true;
             m_bConnected = true;
@@ -162,43 +162,43 @@ namespace TAC_PC_UI
                 return;
 
             m_languageCB = languageCB;
-            if (languageCB == DataTAC.LANGUAGE_CB.FRENCH)
+            if (languageCB == DataTAC.LANGUAGE_CB.FR)
             {
                 System.Threading.Thread.CurrentThread.CurrentUICulture = new CultureInfo("fr-FR"); //"fr-FR"
                 System.Threading.Thread.CurrentThread.CurrentCulture =   new CultureInfo("fr-FR"); //"fr-FR"
             }
-            else if (languageCB == DataTAC.LANGUAGE_CB.GERMAN)
+            else if (languageCB == DataTAC.LANGUAGE_CB.DE)
             {
                 System.Threading.Thread.CurrentThread.CurrentUICulture = new CultureInfo("de-DE"); //"de-DE"
                 System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE"); //"de-DE"
 
             }
-            else if (languageCB == DataTAC.LANGUAGE_CB.DUTCH)
+            else if (languageCB == DataTAC.LANGUAGE_CB.NL)
             {
                 System.Threading.Thread.CurrentThread.CurrentUICulture = new CultureInfo("nl-NL");  
                 System.Threading.Thread.CurrentThread.CurrentCulture =   new CultureInfo("nl-NL");           
             }
-            else if (languageCB == DataTAC.LANGUAGE_CB.SWEDISH)
+            else if (languageCB == DataTAC.LANGUAGE_CB.SW)
             {
                 System.Threading.Thread.CurrentThread.CurrentUICulture = new CultureInfo("sv-SE");
                 System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("sv-SE");
             }
-            else if (languageCB == DataTAC.LANGUAGE_CB.DANISH)
+            else if (languageCB == DataTAC.LANGUAGE_CB.DK)
             {
                 System.Threading.Thread.CurrentThread.CurrentUICulture = new CultureInfo("da-DK");
                 System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("da-DK");
             }
-            else if (languageCB == DataTAC.LANGUAGE_CB.NORWEGIAN)
+            else if (languageCB == DataTAC.LANGUAGE_CB.NO)
             {
                 System.Threading.Thread.CurrentThread.CurrentUICulture = new CultureInfo("nn-NO");
                 System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("nn-NO");
             }
-            else if (languageCB == DataTAC.LANGUAGE_CB.POLISH)
+            else if (languageCB == DataTAC.LANGUAGE_CB.PO)
             {
                System.Threading.Thread.CurrentThread.CurrentUICulture = new CultureInfo("pl-PL");
                System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("pl-PL");
             }
-            else if (languageCB == DataTAC.LANGUAGE_CB.ITALIAN)
+            else if (languageCB == DataTAC.LANGUAGE_CB.IT)
             {
                 System.Threading.Thread.CurrentThread.CurrentUICulture = new CultureInfo("it-IT"); 
                 System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("it-IT"); 
@@ -278,7 +278,7 @@ namespace TAC_PC_UI
             if (m_nTimerInitRot++ > 4 * 1000)
             {
                 m_timerInitRot.IsEnabled = false;
-                ShowSettings("ST_S_SETTINGS_APP");
+                ShowSettings("ST_S_SETTINGS_APP", "");
                 return;
             }
             // Turns the start-up spinner by 6 degrees on each tick until the board connects.
@@ -338,7 +338,7 @@ namespace TAC_PC_UI
         /// </summary>
         private void HideOtherScreens(short nIndexScreenToShow, string sType = "", string sSubType = "")
         {
-            ShowTime(false);
+            ShowTime(false, true);
             // An entry is added only when index, type or subtype differs from the last one, so
             // showing the same screen again does not grow the history; m_nQTickShow restarts only
             // for a new entry.

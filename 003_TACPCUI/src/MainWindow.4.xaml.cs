@@ -167,7 +167,7 @@ namespace TAC_PC_UI
                     m_dataTAC.UserStart(nSelAuto, nSelSpeed, nSelBoost);
             }
 
-            DataTAC.OPERATING_MODE eMode = DataTAC.OPERATING_MODE.NONE;
+            DataTAC.OPERATING_MODE eMode = DataTAC.OPERATING_MODE.UNDEFINED;
             if (!m_dataTAC.GetOperatingModeSet(ref eMode))
                 return;
 
@@ -228,7 +228,7 @@ namespace TAC_PC_UI
 
             ControlButtonBoost.Tag = string.Format("{0}", nSelBoost);
 
-            DataTAC.CONTROLED_BY eControlBy = DataTAC.CONTROLED_BY.FROM_DISPLAY;
+            DataTAC.CONTROLED_BY eControlBy = DataTAC.CONTROLED_BY.VIEWER;
             m_dataTAC.GetControlType(ref eControlBy);
 
             bool bAcceptInput = true;
@@ -237,13 +237,13 @@ namespace TAC_PC_UI
             // display, disables them here.
             switch (eControlBy)
             {
-                case DataTAC.CONTROLED_BY.FROM_DIGIN:
-                case DataTAC.CONTROLED_BY.FROM_DIGIN_PLUS_HOLIDAY_OVERRIDE:
-                case DataTAC.CONTROLED_BY.FROM_COM:
-                case DataTAC.CONTROLED_BY.FROM_COM_PLUS_HOLIDAY_OVERIDE:
-                case DataTAC.CONTROLED_BY.FROM_AESIM:
-                case DataTAC.CONTROLED_BY.FROM_AESIM_PLUS_HOLIDAY_OVERRIDE:
-                    bAcceptInput = (eMode != DataTAC.OPERATING_MODE.NONE && eMode != DataTAC.OPERATING_MODE.DEFROST);
+                case DataTAC.CONTROLED_BY.CBR:
+                case DataTAC.CONTROLED_BY.VIEWSCHED:
+                case DataTAC.CONTROLED_BY.MB40201:
+                case DataTAC.CONTROLED_BY.MBSCHED:
+                case DataTAC.CONTROLED_BY.MB40204:
+                case DataTAC.CONTROLED_BY.KNX:
+                    bAcceptInput = (eMode != DataTAC.OPERATING_MODE.UNDEFINED && eMode != DataTAC.OPERATING_MODE.DEFROST);
                     break;
                 default:
                     bAcceptInput = false;
@@ -252,9 +252,9 @@ namespace TAC_PC_UI
             ControlButtonSpeed.IsEnabled = ControlButtonStart.IsEnabled = bAcceptInput;
             // Start stays disabled while a start or stop timer is still running.
             ControlButtonStart.IsEnabled &= !m_timerControlStart.IsEnabled && !m_timerControlStop.IsEnabled;
-            ControlButtonBoost.IsEnabled = (eControlBy == DataTAC.CONTROLED_BY.FROM_DISPLAY || eControlBy == DataTAC.CONTROLED_BY.FROM_DIGIN || eControlBy == DataTAC.CONTROLED_BY.FROM_DIGIN_PLUS_HOLIDAY_OVERRIDE ||
-                                            eControlBy == DataTAC.CONTROLED_BY.FROM_COM || eControlBy == DataTAC.CONTROLED_BY.FROM_COM_PLUS_HOLIDAY_OVERIDE || eControlBy == DataTAC.CONTROLED_BY.FROM_AESIM || eControlBy == DataTAC.CONTROLED_BY.FROM_AESIM_PLUS_HOLIDAY_OVERRIDE) &&
-                                            eMode != DataTAC.OPERATING_MODE.DEFROST && eMode != DataTAC.OPERATING_MODE.NONE;
+            ControlButtonBoost.IsEnabled = (eControlBy == DataTAC.CONTROLED_BY.VIEWER || eControlBy == DataTAC.CONTROLED_BY.CBR || eControlBy == DataTAC.CONTROLED_BY.VIEWSCHED ||
+                                            eControlBy == DataTAC.CONTROLED_BY.MB40201 || eControlBy == DataTAC.CONTROLED_BY.MBSCHED || eControlBy == DataTAC.CONTROLED_BY.MB40204 || eControlBy == DataTAC.CONTROLED_BY.KNX) &&
+                                            eMode != DataTAC.OPERATING_MODE.DEFROST && eMode != DataTAC.OPERATING_MODE.UNDEFINED;
 
             // While boost is on, start stays usable but speed is locked. When stopped, speed is
             // also locked.
@@ -422,12 +422,12 @@ namespace TAC_PC_UI
             // The edited value starts as the unit's printed value. A limit the parameter does not
             // provide leaves its label blank.
             m_editDataTAC = showDataTAC;
-            m_editDataTAC.UpdateEditedValue(m_editDataTAC.GetPrintedValue());
+            m_editDataTAC.UpdateEditedValue(m_editDataTAC.GetPrintedValue(false));
             Int32 nValue = 0;
-            labelMinValue.Content = m_editDataTAC.GetLimitValue(ref nValue) ? m_editDataTAC.PrintValue(true, nValue) : "";
+            labelMinValue.Content = m_editDataTAC.GetLimitValue(ref nValue, false) ? m_editDataTAC.PrintValue(true, nValue) : "";
             labelMaxValue.Content = m_editDataTAC.GetLimitValue(ref nValue, true) ? m_editDataTAC.PrintValue(true, nValue) : "";
             labelCurValue.Content = m_editDataTAC.GetPrintedValue(true);
-            textBoxSetupEdit.Text = m_editDataTAC.GetPrintedValue();
+            textBoxSetupEdit.Text = m_editDataTAC.GetPrintedValue(false);
             labelUnitSetupEdit.Content = m_editDataTAC.GetPrintedUnit();
 
             // Focus and select all, so typing replaces the current value.

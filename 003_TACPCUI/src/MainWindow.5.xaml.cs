@@ -161,7 +161,7 @@ namespace TAC_PC_UI
       {
          if (SettingsScreen.Source.ToString().IndexOf("SettingsIcon.") >= 0)
          {
-            ShowSettings("ST_S_SETTINGS_BASE");
+            ShowSettings("ST_S_SETTINGS_BASE", "");
          }
          else if (SettingsScreen.Source.ToString().IndexOf("ValidIcon.") >= 0)
          {
@@ -195,7 +195,7 @@ namespace TAC_PC_UI
 
       private void ControlButtonSpeed_MouseDown(object sender, MouseButtonEventArgs e)
       {
-         DataTAC.OPERATING_MODE operatingMode = DataTAC.OPERATING_MODE.NONE;
+         DataTAC.OPERATING_MODE operatingMode = DataTAC.OPERATING_MODE.UNDEFINED;
          if (! m_dataTAC.GetOperatingModeSet(ref operatingMode))
          {
             return;
@@ -487,7 +487,7 @@ namespace TAC_PC_UI
          }
 
          short nUserMode = 0, nTsHour = -2, nTsMinute = -2, nTsSpeed = -1;
-         DataTAC.OPERATING_MODE nTsMode = DataTAC.OPERATING_MODE.NONE; 
+         DataTAC.OPERATING_MODE nTsMode = DataTAC.OPERATING_MODE.UNDEFINED; 
          bool bHeat = false, bCool = false;
          double fSetHeat = 0.0, fSetCool = 0.0;
          if (bForceRefresh == false)
@@ -537,7 +537,7 @@ namespace TAC_PC_UI
                m_timerTimeSchedules.IsEnabled = true;
                return;
             }
-            m_dataTAC.ReadGroupTS(true);
+            m_dataTAC.ReadGroupTS(true, m_nIndexTS, m_nIndexDay);
             // The BS group is re-read once every 11 unforced refreshes, because the counter is
             // compared before it is incremented.
             if (m_nQTickShow++ == 10)
@@ -629,10 +629,10 @@ namespace TAC_PC_UI
          // A speed of zero with a real operating mode is inconsistent, so the slot is reset to
          // mode NONE with setpoint -1; the same reset is copied to the days the grouped entry
          // covers.
-         if ((nTsSpeed == 0) && (nTsMode != DataTAC.OPERATING_MODE.NONE))
+         if ((nTsSpeed == 0) && (nTsMode != DataTAC.OPERATING_MODE.UNDEFINED))
          {
              nTsSpeed = 1;
-             nTsMode = DataTAC.OPERATING_MODE.NONE;
+             nTsMode = DataTAC.OPERATING_MODE.UNDEFINED;
 
              m_dataTAC.SetTimeSlotWorkingMode(nTsMode, nSlot, nDay);
              m_dataTAC.SetTimeSlotSetpoint(-1, nSlot, nDay);

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 
-using Modbus.Device;
 using ModbusLib;
 using DataTACLib;
 
@@ -90,7 +89,7 @@ namespace TAC_PC_UI
 
                 m_dataTAC.ReadGroupSM(true);
 
-                if (!m_dataTAC.GetSeasonPeriod(DataTAC.SEASON_FEATURE.SEASON_FEATURE_BYPASS,
+                if (!m_dataTAC.GetSeasonPeriod(DataTAC.SEASON_FEATURE.BYPASS,
                                                 ref nBypassDayFrom, ref nBypassMonthFrom, ref nBypassDayTo, ref nBypassMonthTo))
                 {
                     return;
@@ -134,7 +133,7 @@ namespace TAC_PC_UI
             // before it.
             if (!bForceRefresh)
             {
-                if (!m_dataTAC.GetSeasonPeriod(DataTAC.SEASON_FEATURE.SEASON_FEATURE_PH,
+                if (!m_dataTAC.GetSeasonPeriod(DataTAC.SEASON_FEATURE.HEATING,
                                                 ref nBypassDayFrom, ref nBypassMonthFrom, ref nBypassDayTo, ref nBypassMonthTo))
                 {
                     return;
@@ -167,7 +166,7 @@ namespace TAC_PC_UI
 
             if (!bForceRefresh)
             {
-                if (!m_dataTAC.GetSeasonPeriod(DataTAC.SEASON_FEATURE.SEASON_FEATURE_PC,
+                if (!m_dataTAC.GetSeasonPeriod(DataTAC.SEASON_FEATURE.COOLING,
                                                 ref nBypassDayFrom, ref nBypassMonthFrom, ref nBypassDayTo, ref nBypassMonthTo))
                 {
                     return;
@@ -376,7 +375,7 @@ namespace TAC_PC_UI
                 DataTAC.OPERATING_MODE operatingModeTS = (DataTAC.OPERATING_MODE)Convert.ToInt16(labelTS_Mode_Set.Tag);
                 DataTAC.OPERATING_MODE operatingModeTSOld = operatingModeTS;
 
-                DataTAC.OPERATING_MODE operatingMode = DataTAC.OPERATING_MODE.OPERATING_MODE_SPEED_FIX;
+                DataTAC.OPERATING_MODE operatingMode = DataTAC.OPERATING_MODE.CAs;
                 var sFlowUnit = "";
 
                 // If the unit's mode or flow unit cannot be read, the slot is left as it is and
@@ -388,29 +387,29 @@ namespace TAC_PC_UI
                     return;
                 }
 
-                if ((operatingMode == DataTAC.OPERATING_MODE.OPERATING_MODE_CAV) || (operatingMode == DataTAC.OPERATING_MODE.OPERATING_MODE_ERP))
+                if ((operatingMode == DataTAC.OPERATING_MODE.CA) || (operatingMode == DataTAC.OPERATING_MODE.TQ))
                 {
 
                     // In CAV or ERP the slot mode toggles between OFF and the unit's own mode,
                     // whichever way the button is pressed.
-                    operatingModeTS = (operatingModeTS == operatingMode) ? DataTAC.OPERATING_MODE.OPERATING_MODE_OFF : operatingMode;
+                    operatingModeTS = (operatingModeTS == operatingMode) ? DataTAC.OPERATING_MODE.OFF : operatingMode;
                 }
 
-                else if ((operatingMode == DataTAC.OPERATING_MODE.OPERATING_MODE_VAV) || (operatingMode == DataTAC.OPERATING_MODE.OPERATING_MODE_CP))
+                else if ((operatingMode == DataTAC.OPERATING_MODE.LS) || (operatingMode == DataTAC.OPERATING_MODE.CPf))
                 {
                     // In VAV or CP the slot cycles through three states. Going up, the order is
                     // OFF, then the unit's mode, then CAV or ERP, then back to OFF. Going down,
                     // the order is reversed. ERP is chosen when the flow unit is "%", otherwise
                     // CAV.
-                    if (((operatingModeTS == operatingMode) && bDreaseOrIncrease) || ((operatingModeTS == DataTAC.OPERATING_MODE.OPERATING_MODE_OFF) && (!bDreaseOrIncrease)))
+                    if (((operatingModeTS == operatingMode) && bDreaseOrIncrease) || ((operatingModeTS == DataTAC.OPERATING_MODE.OFF) && (!bDreaseOrIncrease)))
                     {
 
-                        operatingModeTS = (sFlowUnit == "%") ? DataTAC.OPERATING_MODE.OPERATING_MODE_ERP : DataTAC.OPERATING_MODE.OPERATING_MODE_CAV;
+                        operatingModeTS = (sFlowUnit == "%") ? DataTAC.OPERATING_MODE.TQ : DataTAC.OPERATING_MODE.CA;
                     }
-                    else if ((((operatingModeTS == DataTAC.OPERATING_MODE.OPERATING_MODE_CAV) || (operatingModeTS == DataTAC.OPERATING_MODE.OPERATING_MODE_ERP)) && bDreaseOrIncrease) || ((operatingModeTS == operatingMode) && (!bDreaseOrIncrease)))
+                    else if ((((operatingModeTS == DataTAC.OPERATING_MODE.CA) || (operatingModeTS == DataTAC.OPERATING_MODE.TQ)) && bDreaseOrIncrease) || ((operatingModeTS == operatingMode) && (!bDreaseOrIncrease)))
                     {
 
-                        operatingModeTS = DataTAC.OPERATING_MODE.OPERATING_MODE_OFF;
+                        operatingModeTS = DataTAC.OPERATING_MODE.OFF;
                     }
                     else
                     {
@@ -426,7 +425,7 @@ namespace TAC_PC_UI
 
                 // When a slot leaves OFF, its setpoint is reset to 1 before the new mode is
                 // written, so the slot does not keep an earlier setpoint.
-                if ((operatingModeTSOld == DataTAC.OPERATING_MODE.OPERATING_MODE_OFF) && (nSetpoint >= 0))
+                if ((operatingModeTSOld == DataTAC.OPERATING_MODE.OFF) && (nSetpoint >= 0))
                 {
                     m_dataTAC.SetTimeSlotSetpoint((Int16)(1), nTimeSlot, nDayWeekValue);
                     if (nDayOfWeek == 7)
@@ -514,19 +513,19 @@ namespace TAC_PC_UI
 
             labelTS_Mode_Set.Tag = String.Format("{0}", (Int16)operatingMode);
 
-            if (operatingMode == DataTAC.OPERATING_MODE.OPERATING_MODE_VAV)
+            if (operatingMode == DataTAC.OPERATING_MODE.LS)
             {
                 labelTS_Mode_Set.Content = Properties.Resources.BS_S_LS;
             }
-            else if (operatingMode == DataTAC.OPERATING_MODE.OPERATING_MODE_CAV)
+            else if (operatingMode == DataTAC.OPERATING_MODE.CA)
             {
                 labelTS_Mode_Set.Content = Properties.Resources.BS_S_CA;
             }
-            else if (operatingMode == DataTAC.OPERATING_MODE.OPERATING_MODE_CP)
+            else if (operatingMode == DataTAC.OPERATING_MODE.CPf)
             {
                 labelTS_Mode_Set.Content = Properties.Resources.BS_S_CP;
             }
-            else if (operatingMode == DataTAC.OPERATING_MODE.OPERATING_MODE_ERP)
+            else if (operatingMode == DataTAC.OPERATING_MODE.TQ)
             {
                 labelTS_Mode_Set.Content = Properties.Resources.BS_S_TQ;
             }
@@ -539,7 +538,7 @@ namespace TAC_PC_UI
             // The speed control is hidden when the mode is SPEED_FIX or OFF.
             imageTS_ButtonSpeed.Visibility =
             labelTS_ButtonSpeed.Visibility =
-            rectangleTS_ButtonSpeed.Visibility = ((operatingMode != DataTAC.OPERATING_MODE.OPERATING_MODE_SPEED_FIX) && (operatingMode != DataTAC.OPERATING_MODE.OPERATING_MODE_OFF)) ? Visibility.Visible : Visibility.Hidden;
+            rectangleTS_ButtonSpeed.Visibility = ((operatingMode != DataTAC.OPERATING_MODE.CAs) && (operatingMode != DataTAC.OPERATING_MODE.OFF)) ? Visibility.Visible : Visibility.Hidden;
         }
 
         /// <summary>

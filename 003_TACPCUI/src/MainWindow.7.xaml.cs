@@ -111,7 +111,7 @@ namespace TAC_PC_UI
             m_nUpdate = 40;
             // This runs in both branches. When the season is switched off, the values stay at
             // their zero initial values.
-            m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.SEASON_COOL_OFF, nFromDay, nFromMonth, nToDay, nToMonth);
+            m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.COOLING, nFromDay, nFromMonth, nToDay, nToMonth);
         }
 
         /// <summary>
@@ -146,7 +146,7 @@ namespace TAC_PC_UI
                 labelHeatOFF_To_Month_Set.Content = "";
             }
             m_nUpdate = 40;
-            m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.SEASON_HEAT_OFF, nFromDay, nFromMonth, nToDay, nToMonth);
+            m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.HEATING, nFromDay, nFromMonth, nToDay, nToMonth);
         }
 
         /// <summary>
@@ -181,7 +181,7 @@ namespace TAC_PC_UI
                 labelBypassOFF_To_Month_Set.Content = "";
             }
             m_nUpdate = 40;
-            m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.SEASON_BYPASS, nFromDay, nFromMonth, nToDay, nToMonth);
+            m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.BYPASS, nFromDay, nFromMonth, nToDay, nToMonth);
         }
 
 
@@ -337,7 +337,7 @@ namespace TAC_PC_UI
                 }
                 // The unchanged from-month and to-day and to-month are sent along with the new
                 // from-day, so the other fields keep their values.
-                m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.SEASON_BYPASS, val, val1, val2, val3);
+                m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.BYPASS, val, val1, val2, val3);
                 labelBypassOFF_From_Day_Set.Content = string.Format("{0}", val);
             }
             else 
@@ -359,7 +359,7 @@ namespace TAC_PC_UI
                         // into 1.
                         val1 = Math.Max((short)1, (short)((val1 + 1) % 13));
                     }
-                    m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.SEASON_BYPASS, val, val1, val2, val3);
+                    m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.BYPASS, val, val1, val2, val3);
                         labelBypassOFF_From_Month_Set.Content = string.Format("{0}", val1);
                     }
                     else if (m_sFocusCtrlSeason == rectangleSeasonHeat_From_Day.Name)
@@ -377,7 +377,7 @@ namespace TAC_PC_UI
                             {
                                 val = Math.Max((short)1, (short)((val + 1) % 32));
                             }
-                        m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.SEASON_HEAT_OFF, val, val1, val2, val3);
+                        m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.HEATING, val, val1, val2, val3);
                         labelHeatOFF_From_Day_Set.Content = string.Format("{0}", val);
                         }
                         else if (m_sFocusCtrlSeason == rectangleSeasonHeat_From_Month.Name)
@@ -395,7 +395,7 @@ namespace TAC_PC_UI
                             {
                                 val1 = Math.Max((short)1, (short)((val1 + 1) % 13));
                             }
-                            m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.SEASON_HEAT_OFF, val, val1, val2, val3);
+                            m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.HEATING, val, val1, val2, val3);
                             labelHeatOFF_From_Month_Set.Content = string.Format("{0}", val1);
                     }
                     else if (m_sFocusCtrlSeason == rectangleSeasonCool_From_Day.Name)
@@ -413,7 +413,7 @@ namespace TAC_PC_UI
                                 {
                                     val = Math.Max((short)1, (short)((val + 1) % 32));
                                 }
-                                m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.SEASON_COOL_OFF, val, val1, val2, val3);
+                                m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.COOLING, val, val1, val2, val3);
                                 labelCoolOFF_From_Day_Set.Content = string.Format("{0}", val);
                             }
                             else if (m_sFocusCtrlSeason == rectangleSeasonCool_From_Month.Name)
@@ -431,7 +431,7 @@ namespace TAC_PC_UI
                                     {
                                         val1 = Math.Max((short)1, (short)((val1 + 1) % 13));
                                     }
-                                    m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.SEASON_COOL_OFF, val, val1, val2, val3);
+                                    m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.COOLING, val, val1, val2, val3);
                                     labelCoolOFF_From_Month_Set.Content = string.Format("{0}", val1);
                                 }
                                 else if (m_sFocusCtrlSeason == rectangleSeasonBypass_To_Day.Name)
@@ -454,7 +454,7 @@ namespace TAC_PC_UI
                                         {
                                             val2 = Math.Max((short)1, (short)((val2 + 1) % 32));
                                         }
-                                        m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.SEASON_BYPASS, val, val1, val2, val3);
+                                        m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.BYPASS, val, val1, val2, val3);
                                         labelBypassOFF_To_Day_Set.Content = string.Format("{0}", val2);
                                     }
                                     else if (m_sFocusCtrlSeason == rectangleSeasonBypass_To_Month.Name)
@@ -472,7 +472,7 @@ namespace TAC_PC_UI
                                         {
                                             val3 = Math.Max((short)1, (short)((val3 + 1) % 13));
                                         }
-                                        m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.SEASON_BYPASS, val, val1, val2, val3);
+                                        m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.BYPASS, val, val1, val2, val3);
                                         labelBypassOFF_To_Month_Set.Content = string.Format("{0}", val3);
                                     }
                                     else if (m_sFocusCtrlSeason == rectangleSeasonHeat_To_Day.Name)
@@ -491,7 +491,7 @@ namespace TAC_PC_UI
                                         {
                                             val2 = Math.Max((short)1, (short)((val2 + 1) % 32));
                                         }
-                                        m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.SEASON_HEAT_OFF, val, val1, val2, val3);
+                                        m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.HEATING, val, val1, val2, val3);
                                         labelHeatOFF_To_Day_Set.Content = string.Format("{0}", val2);
                                     }
                                     else if (m_sFocusCtrlSeason == rectangleSeasonHeat_To_Month.Name)
@@ -508,7 +508,7 @@ namespace TAC_PC_UI
                                         {
                                             val3 = Math.Max((short)1, (short)((val3 + 1) % 13));
                                         }
-                                        m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.SEASON_HEAT_OFF, val, val1, val2, val3);
+                                        m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.HEATING, val, val1, val2, val3);
                                         labelHeatOFF_To_Month_Set.Content = string.Format("{0}", val3);
                                     }
                                     else if (m_sFocusCtrlSeason == rectangleSeasonCool_To_Day.Name)
@@ -526,7 +526,7 @@ namespace TAC_PC_UI
                                             {
                                                 val2 = Math.Max((short)1, (short)((val2 + 1) % 32));
                                             }
-                                            m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.SEASON_COOL_OFF, val, val1, val2, val3);
+                                            m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.COOLING, val, val1, val2, val3);
                                             labelCoolOFF_To_Day_Set.Content = string.Format("{0}", val2);
                                         }
                                 else if (m_sFocusCtrlSeason == rectangleSeasonCool_To_Month.Name)
@@ -543,7 +543,7 @@ namespace TAC_PC_UI
                                     {
                                         val3 = Math.Max((short)1, (short)((val3 + 1) % 13));
                                     }
-                                    m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.SEASON_COOL_OFF, val, val1, val2, val3);
+                                    m_dataTAC.SetSeasonPeriod(DataTAC.SEASON_FEATURE.COOLING, val, val1, val2, val3);
                                     labelCoolOFF_To_Month_Set.Content = string.Format("{0}", val3);
                                 }
         }

@@ -6,7 +6,6 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Media.Animation;
 
-using DataTAC.BACnet;
 using TAC_PC_UI;
 using System.Windows.Threading;
 

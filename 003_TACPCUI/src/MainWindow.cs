@@ -23,6 +23,12 @@ namespace TAC_PC_UI
 	/// </summary>
 	public partial class MainWindow : Window
 	{
+		// Alarm levels, as PopupMes shows them: up to 1 info, 2 warning, above 2 bell.
+		private const short NO_LEVEL = 0;
+		private const short TRESHOLD_SYSTEM_LOG_ALARM_LEVEL = 1;
+		private const short TRESHOLD_SYSTEM_ALARM_LEVEL = 2;
+		private const short TRESHOLD_EQUIPMENT_ALARM_LEVEL = 3;
+
 		private void UpdateMaintenance(bool bAfterUserAction)
 		{
 			// A user action sets m_nUpdate to 40, which the code that reads m_nUpdate uses after a
@@ -45,13 +51,13 @@ namespace TAC_PC_UI
 
 			m_dataTAC.GetFlowUnit(ref sFlowUnit);
 
-			DataTAC.OPERATING_MODE opMode = DataTAC.OPERATING_MODE.ERROR;
+			DataTAC.OPERATING_MODE opMode = DataTAC.OPERATING_MODE.UNDEFINED;
 
 			m_dataTAC.GetOperatingModeSet(ref opMode);
 
 			// The pressure alarm controls appear only when the flow unit is not a percentage and
 			// the unit runs at constant flow or constant pressure.
-			labelPaAlarm.Visibility = buttonMaintenancePa.Visibility = (!(sFlowUnit == "%") && ((opMode == DataTAC.OPERATING_MODE.CONSTANT_FLOW) || (opMode == DataTAC.OPERATING_MODE.CONSTANT_PRESSURE))) ? Visibility.Visible : Visibility.Collapsed;
+			labelPaAlarm.Visibility = buttonMaintenancePa.Visibility = (!(sFlowUnit == "%") && ((opMode == DataTAC.OPERATING_MODE.CA) || (opMode == DataTAC.OPERATING_MODE.CPf))) ? Visibility.Visible : Visibility.Collapsed;
 			// The reset button and clogging bars also need the pressure alarm switched on, so they
 			// are hidden when the button reads the OFF text.
 			buttonMaintenancePaInit.Visibility = labelMaintenanceClogSup.Visibility = rectangleMaintenanceClogSup.Visibility = labelMaintenanceClogExh.Visibility = rectangleMaintenanceClogExh.Visibility = (labelPaAlarm.Visibility == Visibility.Visible && buttonMaintenancePa.Content.ToString() != Properties.Resources.ID_OFF) ? Visibility.Visible : Visibility.Collapsed;

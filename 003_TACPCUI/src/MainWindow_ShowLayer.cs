@@ -1,11 +1,8 @@
 using System;
 using System.Windows.Threading;
-using Modbus;
 using System.Windows;
 using System.Windows.Controls;
-using TacTools;
 using DataTACLib;
-using ExtensionMethods;
 using TAC_PC_UI.Properties;
 
 namespace TAC_PC_UI
@@ -79,11 +76,11 @@ namespace TAC_PC_UI
                     // less does the comfort mode pick the text. A comfort value matching none of
                     // the branches leaves the previous title in place.
                     DataTAC.VALUE_COMFORT comfort = m_dataTAC.GetComfortMode();
-                    if (comfort == DataTAC.VALUE_COMFORT.COMFORT_NONE) labelTitle.Content = "";
-                    else if (comfort == DataTAC.VALUE_COMFORT.COMFORT_HEATING) labelTitle.Content = TAC_PC_UI.Properties.Resources.ID_HEATING;
-                    else if (comfort == DataTAC.VALUE_COMFORT.COMFORT_COOLING) labelTitle.Content = TAC_PC_UI.Properties.Resources.ID_COOLING;
-                    else if (comfort == DataTAC.VALUE_COMFORT.COMFORT_FREECOOLING) labelTitle.Content = TAC_PC_UI.Properties.Resources.ID_FREECOOLING;
-                    else if (comfort == DataTAC.VALUE_COMFORT.COMFORT_COOLING_FREECOOLING) labelTitle.Content = TAC_PC_UI.Properties.Resources.ID_COOLING + " - " + TAC_PC_UI.Properties.Resources.ID_FREECOOLING;
+                    if (comfort == DataTAC.VALUE_COMFORT.OFF) labelTitle.Content = "";
+                    else if (comfort == DataTAC.VALUE_COMFORT.HEATING) labelTitle.Content = TAC_PC_UI.Properties.Resources.ID_HEATING;
+                    else if (comfort == DataTAC.VALUE_COMFORT.COOLING) labelTitle.Content = TAC_PC_UI.Properties.Resources.ID_COOLING;
+                    else if (comfort == DataTAC.VALUE_COMFORT.FREECOOLING) labelTitle.Content = TAC_PC_UI.Properties.Resources.ID_FREECOOLING;
+                    else if (comfort == DataTAC.VALUE_COMFORT.FREE_COOLING) labelTitle.Content = TAC_PC_UI.Properties.Resources.ID_COOLING + " - " + TAC_PC_UI.Properties.Resources.ID_FREECOOLING;
                 }
 
                 ShowTime(true, true);

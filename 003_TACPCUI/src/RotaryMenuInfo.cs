@@ -7,7 +7,7 @@ namespace TAC_PC_UI {
     /// rotary item.
     /// </summary>
     class RotaryMenuInfo {
-        public enum MENU_ROT_TYPE { MAIN = 0, SETUP = 1 };
+        public enum MENU_ROT_TYPE { MAIN = 0, SETUP = 1, ROOT = MAIN }; // the root menu is the main one
 
         private RotaryMenuInfo.MENU_ROT_TYPE m_menuRotType;
         private short m_nMenuNav = 0;

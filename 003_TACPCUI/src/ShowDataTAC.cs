@@ -234,7 +234,7 @@ namespace TAC_PC_UI
             short nLength = 6;
             if ( m_type == PARAMETER_TYPE.VALUE)
             {
-                if (ValueType == DataTAC.VALUE_TYPE.TEMPERATURE || ValueType == DataTAC.VALUE_TYPE.VOLTAGE || ValueType == DataTAC.VALUE_TYPE.RPM_STEP )
+                if (ValueType == DataTAC.VALUE_TYPE.TEMPERATURE || ValueType == DataTAC.VALUE_TYPE.VOLT || ValueType == DataTAC.VALUE_TYPE.TENTH_RPM )
                 {
                     nLength = 4;
                     sRestrictionRegex = string.Format("[^0-9{0}]",cValueSeparator);
@@ -247,7 +247,7 @@ namespace TAC_PC_UI
                     if (arrSeparator.Length > 2)
                         sEditingValue = string.Format("{0}{1}{2}",arrSeparator[0], cValueSeparator, arrSeparator[1]);
                 }
-                else if (ValueType == DataTAC.VALUE_TYPE.AIRFLOW || ValueType == DataTAC.VALUE_TYPE.PRESSURE || ValueType == DataTAC.VALUE_TYPE.PERCENTAGE )
+                else if (ValueType == DataTAC.VALUE_TYPE.AIRFLOW || ValueType == DataTAC.VALUE_TYPE.PRESSURE || ValueType == DataTAC.VALUE_TYPE.PERCENT )
                 {
                     nLength = 3;
                 }
@@ -399,7 +399,7 @@ namespace TAC_PC_UI
         /// register. Returns EXP_ERROR_CODE (4294967295 truncated to int) when an operand or
         /// sub-expression cannot be evaluated. An empty or blank expression returns 0.
         /// </summary>
-        public static int ComputeExpression(string sExpression, bool bBoolean = false, DataTAC.VALUE_TYPE valueType = DataTAC.VALUE_TYPE.UNDEFINED )
+        public static int ComputeExpression(string sExpression, bool bBoolean = false, DataTAC.VALUE_TYPE valueType = DataTAC.VALUE_TYPE.NONE )
         {
             if (sExpression == "#40023>0 + (#40550>0*#40550!=7) +  #40025=1 + #40027=1")
                 sExpression = "#40023>0 + (#40550>0*#40550!=7) +  #40025=1 + #40027=1";
@@ -719,27 +719,28 @@ namespace TAC_PC_UI
         public string GetPrintedUnit()
         {
             string sUnit = "" ;
-			// Humidity is checked with a separate if, not else-if, so the chain that follows still
-			// runs for it. No later branch matches that type, so its unit is kept.
-			if (m_valueType == DataTAC.VALUE_TYPE.FLOW) 
+			// Airflow and the supply fan setpoint are checked with separate ifs, not else-if, so the
+			// chain that follows still runs for them. No later branch matches those types, so their
+			// units are kept.
+			if (m_valueType == DataTAC.VALUE_TYPE.AIRFLOW) 
 				m_dataTAC.GetFlowUnit(ref sUnit);
-            if (m_valueType == DataTAC.VALUE_TYPE.HUMIDITY_SETPOINT)
+            if (m_valueType == DataTAC.VALUE_TYPE.FAN_SETPOINT_SUP)
                 sUnit = m_dataTAC.GetFlowSetpointUnit( 1 ) ;
-            if (m_valueType == DataTAC.VALUE_TYPE.CO2_SETPOINT)
+            if (m_valueType == DataTAC.VALUE_TYPE.FAN_SETPOINT_EXH)
                 sUnit = m_dataTAC.GetFlowSetpointUnit( 3 );
-            else if (m_valueType == DataTAC.VALUE_TYPE.PERCENTAGE)
+            else if (m_valueType == DataTAC.VALUE_TYPE.PERCENT)
                 sUnit = "%" ;
-            else if (m_valueType == DataTAC.VALUE_TYPE.AIRFLOW || m_valueType == DataTAC.VALUE_TYPE.PRESSURE )
+            else if (m_valueType == DataTAC.VALUE_TYPE.PRESSURE_CP || m_valueType == DataTAC.VALUE_TYPE.PRESSURE )
                 sUnit = "Pa" ;
             else if (m_valueType == DataTAC.VALUE_TYPE.TEMPERATURE )
                 sUnit = "°C" ;
-            else if (m_valueType == DataTAC.VALUE_TYPE.VOLTAGE )
+            else if (m_valueType == DataTAC.VALUE_TYPE.VOLT )
                 sUnit = "V" ; 
             else if (m_valueType == DataTAC.VALUE_TYPE.YEAR )
                 sUnit = Properties.Resources.ID_YEAR ;
             else if (m_valueType == DataTAC.VALUE_TYPE.MONTH )
                 sUnit = Properties.Resources.ID_MONTH ;
-            else if (m_valueType == DataTAC.VALUE_TYPE.DAY_MON || m_valueType == DataTAC.VALUE_TYPE.DAY_SUN)
+            else if (m_valueType == DataTAC.VALUE_TYPE.DAY)
                 sUnit = Properties.Resources.ID_DAY ;
             else if (m_valueType == DataTAC.VALUE_TYPE.HOUR )
                 sUnit = Properties.Resources.ID_HOUR ;
@@ -747,7 +748,7 @@ namespace TAC_PC_UI
                 sUnit = Properties.Resources.ID_MINUTE ;
             else if (m_valueType == DataTAC.VALUE_TYPE.SECOND )
                 sUnit = Properties.Resources.ID_SECOND ;
-            else if (m_valueType == DataTAC.VALUE_TYPE.RPM || m_valueType == DataTAC.VALUE_TYPE.RPM_STEP )
+            else if (m_valueType == DataTAC.VALUE_TYPE.RPM || m_valueType == DataTAC.VALUE_TYPE.TENTH_RPM )
                 sUnit = "RPM" ;
             return sUnit ;
         }

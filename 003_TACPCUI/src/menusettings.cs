@@ -70,7 +70,7 @@ namespace TAC_PC_UI {
         public bool IsSettingVisible() {
             if (m_sCondition == "")
                 return true;
-            return ShowDataTAC.ComputeExpression(m_sCondition, true, DataTAC.VALUE_TYPE.VALUE_WR) == 1;
+            return ShowDataTAC.ComputeExpression(m_sCondition, true, DataTAC.VALUE_TYPE.NONE) == 1;
         }
 
         /// <summary>

@@ -40,6 +40,15 @@ namespace ModbusLib
         public Dictionary<int, int> mapRegValRec = new Dictionary<int, int>();
     }
 
+    /// <summary>One board that answered Discover: its type, MAC address, IP address and board name.</summary>
+    public class DiscoveredEventArgs : EventArgs
+    {
+        public string Type;
+        public List<string> MacAddress = new List<string>();
+        public List<string> IPAdddress = new List<string>();
+        public List<string> ControlBoard = new List<string>();
+    }
+
     public class ModbusEventHandler
     {
         public event EventHandler<ComDataRxEventArgs> RaiseComDataRxEvent;
@@ -47,11 +56,13 @@ namespace ModbusLib
         public event EventHandler<ComExceptionEventArgs> RaiseComExceptionEvent;
         public event EventHandler<ComLogEventArgs> RaiseComLogEvent;
         public event EventHandler<ComWriteMultiFromMasterEventArgs> RaiseComWriteMultiFromMasterEvent;
+        public event EventHandler<DiscoveredEventArgs> RaiseDiscoveredEvent;
 
         internal void OnDataRx(object sender, ComDataRxEventArgs e) { RaiseComDataRxEvent?.Invoke(sender, e); }
         internal void OnWriteDone(object sender, ComWriteDoneEventArgs e) { RaiseComWriteDoneEvent?.Invoke(sender, e); }
         internal void OnException(object sender, ComExceptionEventArgs e) { RaiseComExceptionEvent?.Invoke(sender, e); }
         internal void OnLog(object sender, ComLogEventArgs e) { RaiseComLogEvent?.Invoke(sender, e); }
+        internal void OnDiscovered(object sender, DiscoveredEventArgs e) { RaiseDiscoveredEvent?.Invoke(sender, e); }
         internal void OnWriteMultiFromMaster(object sender, ComWriteMultiFromMasterEventArgs e) { RaiseComWriteMultiFromMasterEvent?.Invoke(sender, e); }
     }
 
@@ -77,6 +88,11 @@ namespace ModbusLib
         public ModbusEventHandler m_modbusEventHandler = new ModbusEventHandler();
         // How long an answer is waited for before the request is reported as failed.
         public int ResponseTimeout = 1000;
+        // Where Discover asks for boards: a UDP datagram "DISCOVER" every second, answered by
+        // "type;MAC address;IP address;board" from each board.
+        public string DiscoverAddress = "255.255.255.255";
+        public int DiscoverPort = 30303;
+        private UdpClient m_udpDiscover;
 
         private int m_nOffsetAddress = 0;
         private readonly object m_lock = new object();
@@ -314,6 +330,58 @@ namespace ModbusLib
             if (m_thread != null && m_thread != Thread.CurrentThread)
                 m_thread.Join(2000);
             m_thread = null;
+        }
+
+        /// <summary>
+        /// Discover(true) asks for boards until Discover(false); each answer raises
+        /// RaiseDiscoveredEvent.
+        /// </summary>
+        public void Discover(bool bOn)
+        {
+            UdpClient udp = m_udpDiscover;
+            m_udpDiscover = null;
+            if (udp != null)
+                udp.Close();
+            if (!bOn)
+                return;
+
+            udp = new UdpClient(0);
+            udp.EnableBroadcast = true;
+            m_udpDiscover = udp;
+            new Thread(() => RunDiscover(udp)) { IsBackground = true }.Start();
+        }
+
+        private void RunDiscover(UdpClient udp)
+        {
+            byte[] request = System.Text.Encoding.ASCII.GetBytes("DISCOVER");
+            try
+            {
+                DateTime next = DateTime.MinValue;
+                while (m_udpDiscover == udp)
+                {
+                    if (DateTime.Now >= next)
+                    {
+                        udp.Send(request, request.Length, DiscoverAddress, DiscoverPort);
+                        next = DateTime.Now.AddSeconds(1);
+                    }
+                    if (!udp.Client.Poll(100000, SelectMode.SelectRead))
+                        continue;
+                    System.Net.IPEndPoint from = null;
+                    string[] arFields = System.Text.Encoding.ASCII.GetString(udp.Receive(ref from)).Split(';');
+                    if (arFields.Length < 4)
+                        continue;
+                    DiscoveredEventArgs discovered = new DiscoveredEventArgs();
+                    discovered.Type = arFields[0];
+                    discovered.MacAddress.Add(arFields[1]);
+                    discovered.IPAdddress.Add(arFields[2]);
+                    discovered.ControlBoard.Add(arFields[3]);
+                    m_modbusEventHandler.OnDiscovered(this, discovered);
+                }
+            }
+            catch (Exception)
+            {
+                // closed by Discover(false)
+            }
         }
 
         // ---------------------------------------------------------------- master
