@@ -1,8 +1,8 @@
 // A plain stand-in for the unit's control board, which these machines lack: a Modbus TCP slave on
 // 127.0.0.1 that answers function 3 from a register map loaded from a file in par.bin's format
 // (4-byte big-endian register/value records), keeps what functions 6 and 16 write, and answers a
-// request that touches a register outside its map with exception 2 (illegal data address).
-// Nothing of the board's behaviour beyond that.
+// request that touches a register outside its map with exception 2 (illegal data address). It also
+// answers a discovery request on a UDP port of 127.0.0.1. Nothing of the board's behaviour beyond that.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -49,7 +49,41 @@ namespace BoardStandIn
 
         public void Stop()
         {
-            m_listener.Stop();
+            if (m_listener != null)
+                m_listener.Stop();
+            if (m_udp != null)
+                m_udp.Close();
+        }
+
+        private UdpClient m_udp;
+
+        /// <summary>
+        /// Answers "DISCOVER" datagrams on 127.0.0.1:nPort (0: a free port) with
+        /// "TAC;MAC address;127.0.0.1;board"; returns the port.
+        /// </summary>
+        public int AnswerDiscover(int nPort, string sMacAddress, string sBoard)
+        {
+            m_udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, nPort));
+            UdpClient udp = m_udp;
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        IPEndPoint from = null;
+                        if (System.Text.Encoding.ASCII.GetString(udp.Receive(ref from)) != "DISCOVER")
+                            continue;
+                        byte[] answer = System.Text.Encoding.ASCII.GetBytes(String.Format("TAC;{0};127.0.0.1;{1}", sMacAddress, sBoard));
+                        udp.Send(answer, answer.Length, from);
+                    }
+                }
+                catch (Exception)
+                {
+                    // closed
+                }
+            }) { IsBackground = true }.Start();
+            return ((IPEndPoint)udp.Client.LocalEndPoint).Port;
         }
 
         private void Accept()

@@ -1,6 +1,8 @@
 // A small working replacement for ModbusLib, the communication library that the project uses and
 // does not hold. Written from its callers: a Modbus master over TCP or RTU (functions 3 and 6) that
-// queues requests, keeps the values received and announces each answer by its events.
+// queues requests, keeps the values received and announces each answer by its events; an RTU slave
+// (functions 3, 6 and 16) that serves the table the caller publishes and keeps what a master
+// writes; and Discover, which asks for boards over UDP.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -105,6 +107,7 @@ namespace ModbusLib
         private SerialPort m_serialPort;
         private Stream m_stream;
         private ushort m_nTransactionId = 0;
+        private byte m_nLastFunction = 0;
 
         private readonly Dictionary<int, short> m_mapReceived = new Dictionary<int, short>();
         private readonly HashSet<int> m_setWriting = new HashSet<int>();
@@ -132,7 +135,8 @@ namespace ModbusLib
 
         /// <summary>
         /// RTU: opens the serial port ("NONE"/"N", "E" or "O" parity, 8 data bits, 1 stop bit).
-        /// Returns 1 when the port opened.
+        /// With arSlaveAddress null this is a master; with {address} it is the slave of that
+        /// address. Returns 1 when the port opened.
         /// </summary>
         public int Initialize(string sPort, int nBaudrate, string sParity, ushort[] arSlaveAddress)
         {
@@ -155,7 +159,7 @@ namespace ModbusLib
                 return -1;
             }
 
-            return Start();
+            return Start(arSlaveAddress);
         }
 
         /// <summary>
@@ -177,13 +181,13 @@ namespace ModbusLib
                 return -1;
             }
 
-            return Start();
+            return Start(null);
         }
 
-        private int Start()
+        private int Start(ushort[] arSlaveAddress)
         {
             m_bOpen = true;
-            m_thread = new Thread(RunMaster);
+            m_thread = arSlaveAddress == null ? new Thread(RunMaster) : new Thread(() => RunSlave(arSlaveAddress));
             m_thread.IsBackground = true;
             m_thread.Start();
             return 1;
@@ -474,6 +478,91 @@ namespace ModbusLib
             }
         }
 
+        // ---------------------------------------------------------------- slave
+        private void RunSlave(ushort[] arSlaveAddress)
+        {
+            while (m_bOpen)
+            {
+                byte nSlave;
+                byte[] pdu;
+                try
+                {
+                    pdu = ReceiveFrame(out nSlave, true, 1000);
+                }
+                catch (TimeoutException)
+                {
+                    continue;
+                }
+                catch (Exception e)
+                {
+                    if (!m_bOpen)
+                        return;
+                    // A frame from the master that could not be taken, such as a write with a bad CRC.
+                    m_modbusEventHandler.OnException(this, new ComExceptionEventArgs(-4, m_nLastFunction == 16 ? "Master 0x10 error" : e.Message));
+                    DiscardInput();
+                    continue;
+                }
+                if (Array.IndexOf(arSlaveAddress, (ushort)nSlave) < 0)
+                    continue;
+
+                try
+                {
+                    SendFrame(nSlave, AnswerMaster(nSlave, pdu));
+                }
+                catch (Exception e)
+                {
+                    if (m_bOpen)
+                        m_modbusEventHandler.OnException(this, new ComExceptionEventArgs(-3, e.Message));
+                }
+            }
+        }
+
+        private byte[] AnswerMaster(byte nSlave, byte[] pdu)
+        {
+            byte nFunction = pdu[0];
+            ushort nStart = (ushort)(((pdu[1] << 8) | pdu[2]) + m_nOffsetAddress);
+            int nQuantity = nFunction == 6 ? 1 : (pdu[3] << 8) | pdu[4];
+            if (nFunction != 3 && nFunction != 6 && nFunction != 16)
+                return new byte[] { (byte)(nFunction | 0x80), 1 };
+
+            ComWriteMultiFromMasterEventArgs written = new ComWriteMultiFromMasterEventArgs();
+            written.SlaveAddress = nSlave;
+            lock (m_lock)
+            {
+                if (nFunction == 3)
+                {
+                    byte[] answer = new byte[2 + 2 * nQuantity];
+                    answer[0] = 3;
+                    answer[1] = (byte)(2 * nQuantity);
+                    for (int i = 0; i < nQuantity; i++)
+                    {
+                        short nValue;
+                        if (!m_mapSlaveTable.TryGetValue(Key(nSlave, (ushort)(nStart + i)), out nValue))
+                            return new byte[] { 0x83, 2 };
+                        answer[2 + 2 * i] = (byte)(nValue >> 8);
+                        answer[3 + 2 * i] = (byte)nValue;
+                    }
+                    return answer;
+                }
+                if (nFunction == 16 && pdu[5] != 2 * nQuantity)
+                {
+                    m_modbusEventHandler.OnException(this, new ComExceptionEventArgs(-2, "Master 0x10 error"));
+                    return new byte[] { 0x90, 3 };
+                }
+                for (int i = 0; i < nQuantity; i++)
+                {
+                    int nOffset = nFunction == 6 ? 3 : 6 + 2 * i;
+                    short nValue = (short)((pdu[nOffset] << 8) | pdu[nOffset + 1]);
+                    m_mapFromMaster[Key(nSlave, (ushort)(nStart + i))] = nValue;
+                    written.mapRegValRec[nStart + i] = nValue;
+                }
+            }
+            m_modbusEventHandler.OnWriteMultiFromMaster(this, written);
+            byte[] echo = new byte[5];
+            Array.Copy(pdu, echo, 5);
+            return echo;
+        }
+
         // ---------------------------------------------------------------- framing
         private void SendFrame(byte nSlave, byte[] pdu)
         {
@@ -524,6 +613,7 @@ namespace ModbusLib
                 byte[] head = ReadExactly(2, nWait);
                 nSlave = head[0];
                 byte nFunction = head[1];
+                m_nLastFunction = nFunction;
                 byte[] body;
                 if ((nFunction & 0x80) != 0)
                     body = ReadExactly(1, nWait);
