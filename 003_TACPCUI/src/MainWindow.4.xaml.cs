@@ -32,11 +32,11 @@ namespace TAC_PC_UI
 
             // These defaults are shown only if the read succeeds. On failure the method returns
             // and the labels keep their previous text.
-            Int16 nMinutes = 0, nHours = 0, nWeekday = 0, nDay = 1, nMonth = 1, nYear = 2020, nMinimalDayPer = 0;
-            if (!m_dataTAC.GetTimeCB(ref nMinutes, ref nHours, ref nWeekday, ref nDay, ref nMonth, ref nYear, ref nMinimalDayPer))
+            Int16 nSeconds = 0, nMinutes = 0, nHours = 0, nWeekday = 0, nDay = 1, nMonth = 1, nYear = 2020;
+            if (!m_dataTAC.GetTimeCB(ref nSeconds, ref nMinutes, ref nHours, ref nDay, ref nMonth, ref nYear, ref nWeekday))
                 return;
 
-            string sDayOfWeek = GetTextForDayOfWeek(nMinimalDayPer);
+            string sDayOfWeek = GetTextForDayOfWeek(nWeekday);
 
             labelDate.Content = string.Format("{0:00}:{1:00}:{2}", nDay, nMonth, nYear);
             // Substring(0, 2) needs a day text at least two characters long, or it throws.

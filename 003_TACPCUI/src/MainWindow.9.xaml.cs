@@ -1039,6 +1039,92 @@ namespace TAC_PC_UI
             SettingsScreen.MouseDown += Settings_MouseDown;
 
             SNavigationContainer = AddTo(mainGrid, new Grid { Name = "SNavigationContainer" });
+
+            // Finestra
+            Title = "TAC PC UI";
+            Width = 800;
+            Height = 600;
+
+            // Each screen has a number of its own, which HideOtherScreens and ShowScreen switch on;
+            // the settings menu is "100" + MenuRot.Tag.
+            InitScreen.Tag = "0";
+            SynopticPX.Tag = "1";
+            MenuRot.Tag = "2";
+            ControlScreen.Tag = "3";
+            Menu3.Tag = "4";
+            TimeSchedule.Tag = "5";
+            Seasons.Tag = "6";
+            DateTime.Tag = "7";
+            Setup.Tag = "8";
+            SetupEdit.Tag = "9";
+            SetupSelect.Tag = "10";
+            InfoScreen.Tag = "11";
+            screenMaintenance.Tag = "12";
+            screenAlarms.Tag = "13";
+
+            // Tags read before the code sets them: stopped, speed I, no boost, first slot, first day.
+            ControlButtonStart.Tag = "0";
+            ControlButtonSpeed.Tag = "1";
+            ControlButtonBoost.Tag = "0";
+            TimeSlots.Tag = "0";
+            TS_DAY_NAME.Tag = "0";
+
+            // The constructor takes the focus brush from rectangleTS_Hour and the idle ones from
+            // the other fills, which LayOut makes light grey.
+            rectangleTS_Hour.Fill = Brushes.Orange;
+            buttonSelSet1.BorderBrush = Brushes.Gray;
+
+            // A press on a slot's name goes to the slot's rectangle beneath it.
+            foreach (TextBox slot in new[] { TS1, TS2, TS3, TS4, TS5, TS6 })
+                slot.IsHitTestVisible = false;
+
+            // Banner on top, the screens in the middle, the status bar below.
+            foreach (double dHeight in new[] { 1.0, 8.0, 1.0 })
+                mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(dHeight, GridUnitType.Star) });
+            mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            Grid.SetRow(CanvasContainer, 1);
+            Grid.SetRow(StatusContainer, 2);
+            Grid.SetRow(SNavigationContainer, 3);
+            LayOut(BannerContainer);
+            LayOut(StatusContainer);
+            foreach (UIElement screen in CanvasContainer.Children)
+            {
+                if (screen is Grid)
+                    LayOut((Grid)screen);
+            }
+        }
+
+        /// <summary>
+        /// The plainest layout: the children of a grid take its cells in turn, four to a row, all
+        /// of one size, so that each control is seen and can be pressed. A control that follows a
+        /// Shape or a Button lies on it in the same cell, as a label or a picture on its button. A
+        /// shape with no fill takes the idle light grey and a picture with no source a blank one,
+        /// since WPF hit-tests neither without them. Nested grids are laid out alike.
+        /// </summary>
+        private static void LayOut(Grid grid)
+        {
+            const int nColumns = 4;
+            int nCell = -1;
+            UIElement previous = null;
+            foreach (UIElement child in grid.Children)
+            {
+                if (!(previous is Shape || previous is Button) || child is Shape || child is Button)
+                    nCell++;
+                Grid.SetRow(child, nCell / nColumns);
+                Grid.SetColumn(child, nCell % nColumns);
+                previous = child;
+
+                if (child is Shape && ((Shape)child).Fill == null)
+                    ((Shape)child).Fill = Brushes.LightGray;
+                else if (child is Image && ((Image)child).Source == null)
+                    ((Image)child).Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/Images/Blank.png"));
+                else if (child is Grid)
+                    LayOut((Grid)child);
+            }
+            for (int i = 0; i < nColumns; i++)
+                grid.ColumnDefinitions.Add(new ColumnDefinition());
+            for (int i = 0; i <= nCell / nColumns; i++)
+                grid.RowDefinitions.Add(new RowDefinition());
         }
     }
 }

@@ -169,7 +169,7 @@ namespace TAC_PC_UI
 						m_dataTAC.GetSetpointFan(DataTAC.AIR_HANDLING_UNIT.SUPPLY) >= 0 &&
 						m_dataTAC.GetSetpointFan(DataTAC.AIR_HANDLING_UNIT.EXHAUST) >= 0 &&
 						m_dataTAC.UserStartFeedback(ref nFlow_nFlow_N, ref nFlow_p, ref nFlow_n) &&
-						m_dataTAC.GetTimeSlotHour(ref nSlot_nHour, 6, 7))
+						m_dataTAC.GetTimeSlotHour(ref nSlot_nHour, m_nIndexTS, m_nIndexDay))
 					{
 						// The spinner is stopped only once all configuration reads have succeeded.
 						m_timerInitRot.IsEnabled = false;
