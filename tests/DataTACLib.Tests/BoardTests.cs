@@ -90,17 +90,29 @@ namespace DataTACLib.Tests
                 var dataTAC = session.DataTAC;
                 Assert.True(session.RunUntil(() => dataTAC.IsPending(40300)));
 
-                var arFailed = new Queue<ushort>();
-                for (int nCheck = 0; nCheck < 3; nCheck++)
-                {
-                    dataTAC.Age(7);
-                    Assert.True(dataTAC.CheckReadModbusTimeout(ref arFailed)); // retried
-                    session.Settle();
-                }
-                dataTAC.Age(7);
-                Assert.False(dataTAC.CheckReadModbusTimeout(ref arFailed));
-                Assert.Equal(new ushort[] { 40300, 40301, 40302, 40303, 40304 }, arFailed.ToArray());
+                Assert.Equal(new ushort[] { 40300, 40301, 40302, 40303, 40304 }, RunOutRetries(session, 7, dataTAC.CheckReadModbusTimeout));
             }
+        }
+
+        delegate bool CheckTimeout(ref Queue<ushort> arRegisterFailed);
+
+        /// <summary>
+        /// Lets what is pending time out through its three retries, each check nSeconds later, and
+        /// returns what the fourth check reports as failed.
+        /// </summary>
+        static ushort[] RunOutRetries(BoardSession<FolderDataTAC> session, int nSeconds, CheckTimeout check)
+        {
+            var arFailed = new Queue<ushort>();
+            for (int nCheck = 0; nCheck < 3; nCheck++)
+            {
+                session.Settle();
+                session.DataTAC.Age(nSeconds);
+                Assert.True(check(ref arFailed)); // sent again
+            }
+            session.Settle();
+            session.DataTAC.Age(nSeconds);
+            Assert.False(check(ref arFailed));
+            return arFailed.ToArray();
         }
 
         static int RequestsTo(BoardSession<FolderDataTAC> session, int nFunction, ushort nRegister)
@@ -120,19 +132,10 @@ namespace DataTACLib.Tests
                 var dataTAC = session.DataTAC;
                 dataTAC.SetHeatSP(22.5);
 
-                var arFailed = new Queue<ushort>();
-                for (int nCheck = 0; nCheck < 3; nCheck++)
-                {
-                    session.Settle();
-                    dataTAC.Age(6);
-                    Assert.True(dataTAC.CheckWriteModbusTimeout(ref arFailed)); // written again
-                }
-                session.Settle();
-                dataTAC.Age(6);
-                Assert.False(dataTAC.CheckWriteModbusTimeout(ref arFailed));
-                Assert.Equal(new ushort[] { 40425 }, arFailed.ToArray());
+                Assert.Equal(new ushort[] { 40425 }, RunOutRetries(session, 6, dataTAC.CheckWriteModbusTimeout));
                 Assert.False(dataTAC.IsPending(40425));
 
+                var arFailed = new Queue<ushort>();
                 int nWrites = RequestsTo(session, 6, 40425);
                 dataTAC.Age(6);
                 Assert.True(dataTAC.CheckWriteModbusTimeout(ref arFailed));
@@ -153,19 +156,10 @@ namespace DataTACLib.Tests
                 dataTAC.ReadGroupSL(true); // read once
                 Assert.True(session.RunUntil(() => dataTAC.IsPending(41500)));
 
-                var arFailed = new Queue<ushort>();
-                for (int nCheck = 0; nCheck < 3; nCheck++)
-                {
-                    session.Settle();
-                    dataTAC.Age(7);
-                    Assert.True(dataTAC.CheckReadModbusTimeout(ref arFailed)); // read again
-                }
-                session.Settle();
-                dataTAC.Age(7);
-                Assert.False(dataTAC.CheckReadModbusTimeout(ref arFailed));
-                Assert.Equal(new ushort[] { 41500 }, arFailed.ToArray());
+                Assert.Equal(new ushort[] { 41500 }, RunOutRetries(session, 7, dataTAC.CheckReadModbusTimeout));
                 Assert.False(dataTAC.IsPending(41500));
 
+                var arFailed = new Queue<ushort>();
                 int nReads = RequestsTo(session, 3, 41500);
                 for (int nCheck = 0; nCheck < 4; nCheck++)
                 {
