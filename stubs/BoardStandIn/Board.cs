@@ -145,7 +145,7 @@ namespace BoardStandIn
         }
 
         /// <summary>The answer to a request's PDU, or null for no answer.</summary>
-        public byte[] Answer(byte[] pdu)
+        private byte[] Answer(byte[] pdu)
         {
             byte nFunction = pdu[0];
             ushort nStart = (ushort)(((pdu[1] << 8) | pdu[2]) + 40001);

@@ -695,7 +695,7 @@ namespace ModbusLib
             return result;
         }
 
-        public static ushort Crc16(byte[] data, int nLength)
+        private static ushort Crc16(byte[] data, int nLength)
         {
             ushort nCrc = 0xFFFF;
             for (int i = 0; i < nLength; i++)
