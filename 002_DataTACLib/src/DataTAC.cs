@@ -1374,6 +1374,13 @@ namespace DataTACLib
 
                 if ((DateTime.Now - kvp.Value).TotalSeconds > 5)                
                 {
+                    if (!m_arRegistersToWrite.Contains(nReg))
+                    {// No longer queued (slave mode hands the queue to the table at once): not written again
+                        m_mapRegisterToTimeWrite.Remove(nReg);
+                        m_mapRegisterToRetryWrite.Remove(nReg);
+                        continue;
+                    }
+
                     Int16 nRetry = 0;
                     if (m_mapRegisterToRetryWrite.ContainsKey(nReg))
                     {
@@ -2203,7 +2210,7 @@ namespace DataTACLib
         
         public double GetT8()
         {
-            ushort nReg = 40161;
+            ushort nReg = 40162;
             Int16 nValue = -2;
 
             GetRegisterValueReceived(Convert.ToUInt16(m_sModbusAddress), nReg, ref nValue, !MODBUS_MASTER, false);
@@ -2912,10 +2919,11 @@ namespace DataTACLib
                     {
                         nEnd--; break;
                     }
-                    // The 120-register cap breaks with i not advanced, so the entry at i ends this
-                    // run and also begins the next run, appearing in both.
+                    // The 120-register cap ends the run on the entry at i; the next run begins after it.
                     if (m_arRegToSave[nEnd] - m_arRegToSave[nStart] + 1 >= 120)
-                        break;
+                    {
+                        i++; break;
+                    }
                 }
 
                 m_arRegToSaveStart.Add(m_arRegToSave[nStart]);

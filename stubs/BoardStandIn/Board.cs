@@ -1,8 +1,8 @@
 // A plain stand-in for the unit's control board, which these machines lack: a Modbus TCP slave on
 // 127.0.0.1 that answers function 3 from a register map loaded from a file in par.bin's format
-// (4-byte big-endian register/value records), keeps what functions 6 and 16 write, and answers a
+// (4-byte big-endian register/value records), keeps what function 6 writes, and answers a
 // request that touches a register outside its map with exception 2 (illegal data address). It also
-// answers a discovery request on a UDP port of 127.0.0.1. Nothing of the board's behaviour beyond that.
+// answers Discover on a UDP port of 127.0.0.1. Nothing of the board's behaviour beyond that.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,12 +32,6 @@ namespace BoardStandIn
             return board;
         }
 
-        public ushort Get(ushort nRegister)
-        {
-            lock (Registers)
-                return Registers[nRegister];
-        }
-
         /// <summary>Listens on 127.0.0.1:nPort (0: a free port) and returns the port.</summary>
         public int Start(int nPort = 0)
         {
@@ -58,10 +52,9 @@ namespace BoardStandIn
         private UdpClient m_udp;
 
         /// <summary>
-        /// Answers "DISCOVER" datagrams on 127.0.0.1:nPort (0: a free port) with
-        /// "TAC;MAC address;127.0.0.1;board"; returns the port.
+        /// Answers "DISCOVER" datagrams on 127.0.0.1:nPort with "TAC;MAC address;127.0.0.1;board".
         /// </summary>
-        public int AnswerDiscover(int nPort, string sMacAddress, string sBoard)
+        public void AnswerDiscover(int nPort, string sMacAddress, string sBoard)
         {
             m_udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, nPort));
             UdpClient udp = m_udp;
@@ -83,7 +76,6 @@ namespace BoardStandIn
                     // closed
                 }
             }) { IsBackground = true }.Start();
-            return ((IPEndPoint)udp.Client.LocalEndPoint).Port;
         }
 
         private void Accept()
@@ -158,7 +150,7 @@ namespace BoardStandIn
                     if (Unanswered.Contains((ushort)(nStart + i)))
                         return null;
                 }
-                if (nFunction != 3 && nFunction != 6 && nFunction != 16)
+                if (nFunction != 3 && nFunction != 6)
                     return new byte[] { (byte)(nFunction | 0x80), 1 };
                 for (int i = 0; i < nQuantity; i++)
                 {
@@ -179,30 +171,28 @@ namespace BoardStandIn
                     }
                     return answer;
                 }
-                if (nFunction == 6)
-                    Registers[nStart] = (ushort)((pdu[3] << 8) | pdu[4]);
-                else
-                {
-                    for (int i = 0; i < nQuantity; i++)
-                        Registers[(ushort)(nStart + i)] = (ushort)((pdu[6 + 2 * i] << 8) | pdu[7 + 2 * i]);
-                }
+                Registers[nStart] = (ushort)((pdu[3] << 8) | pdu[4]);
                 byte[] echo = new byte[5];
                 Array.Copy(pdu, echo, 5);
                 return echo;
             }
         }
 
-        /// <summary>BoardStandIn par.bin [port]: serves the map on 127.0.0.1 until Enter.</summary>
+        /// <summary>
+        /// BoardStandIn board.bin [port]: serves the map on 127.0.0.1 (port 502 by default) and
+        /// answers Discover on 127.0.0.1:30303, ModbusLib's Discover port, until Enter.
+        /// </summary>
         public static void Main(string[] args)
         {
             if (args.Length < 1)
             {
-                Console.WriteLine("BoardStandIn par.bin [port]");
+                Console.WriteLine("BoardStandIn board.bin [port]");
                 return;
             }
             Board board = Load(args[0]);
             int nPort = board.Start(args.Length > 1 ? Convert.ToInt32(args[1]) : 502);
-            Console.WriteLine("Board stand-in: Modbus TCP on 127.0.0.1:{0}, {1} registers. Enter stops it.", nPort, board.Registers.Count);
+            board.AnswerDiscover(30303, "00:00:00:00:00:01", "CB4 TAC6");
+            Console.WriteLine("Board stand-in: Modbus TCP on 127.0.0.1:{0}, {1} registers; Discover on 127.0.0.1:30303. Enter stops it.", nPort, board.Registers.Count);
             Console.ReadLine();
             board.Stop();
         }

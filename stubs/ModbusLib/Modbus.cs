@@ -558,6 +558,10 @@ namespace ModbusLib
                 }
             }
             m_modbusEventHandler.OnWriteMultiFromMaster(this, written);
+            // What the master wrote is received data too.
+            ComDataRxEventArgs rx = new ComDataRxEventArgs();
+            rx.mapRegValRec = written.mapRegValRec;
+            m_modbusEventHandler.OnDataRx(this, rx);
             byte[] echo = new byte[5];
             Array.Copy(pdu, echo, 5);
             return echo;

@@ -44,6 +44,12 @@ namespace DataTACLib.Tests
                 Board.Registers[(ushort)nRegister] = (ushort)nValue;
         }
 
+        public int Get(int nRegister)
+        {
+            lock (Board.Registers)
+                return Board.Registers[(ushort)nRegister];
+        }
+
         /// <summary>StartComCB, then the start timer until the board's identity is known.</summary>
         public void Connect()
         {

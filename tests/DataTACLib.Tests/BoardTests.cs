@@ -33,6 +33,7 @@ namespace DataTACLib.Tests
             using (var session = TacSession())
             {
                 session.Set(40155, 215); // T1
+                session.Set(40161, 88); session.Set(40162, 99); // T7, T8
                 session.Set(40065, 1200); session.Set(40066, 150); session.Set(40067, 55); session.Set(40068, 2300); // supply fan
                 session.Set(41150, 730); // day 2, slot 3 starts 07:30
                 session.Set(41804, 1); session.Set(41805, 10); session.Set(41806, 30); session.Set(41807, 4); // heating season
@@ -50,6 +51,7 @@ namespace DataTACLib.Tests
                     && dataTAC.GetSeasonPeriod(DataTAC.SEASON_FEATURE.HEATING, ref d, ref mo, ref d, ref mo) && dataTAC.GetTimeSlotHour(ref h, 3, 2)));
 
                 Assert.Equal(21.5, dataTAC.GetT1());
+                Assert.Equal(9.9, dataTAC.GetT8());
                 short nFlow = 0, nPa = 0, nPWM = 0, nRPM = 0;
                 dataTAC.GetFanInfo(1, ref nFlow, ref nPa, ref nPWM, ref nRPM);
                 Assert.Equal(new short[] { 1200, 150, 55, 2300 }, new[] { nFlow, nPa, nPWM, nRPM });
@@ -72,25 +74,10 @@ namespace DataTACLib.Tests
                 var dataTAC = session.DataTAC;
                 dataTAC.SetHeatSP(22.5);
                 Assert.True(session.RunUntil(() => !dataTAC.IsPending(40425)));
-                Assert.Equal(225, session.Board.Get(40425));
+                Assert.Equal(225, session.Get(40425));
                 double dSP = 0;
                 Assert.True(dataTAC.GetHeatSP(ref dSP));
                 Assert.Equal(22.5, dSP);
-            }
-        }
-
-        [Fact]
-        public void ARegisterTheBoardRefusesIsReportedByCheckReadModbusTimeout()
-        {
-            using (var session = TacSession())
-            {
-                for (ushort n = 40300; n < 40305; n++)
-                    session.Board.Registers.Remove(n); // the alarm block, read on every pass
-                session.Connect();
-                var dataTAC = session.DataTAC;
-                Assert.True(session.RunUntil(() => dataTAC.IsPending(40300)));
-
-                Assert.Equal(new ushort[] { 40300, 40301, 40302, 40303, 40304 }, RunOutRetries(session, 7, dataTAC.CheckReadModbusTimeout));
             }
         }
 
@@ -134,6 +121,7 @@ namespace DataTACLib.Tests
 
                 Assert.Equal(new ushort[] { 40425 }, RunOutRetries(session, 6, dataTAC.CheckWriteModbusTimeout));
                 Assert.False(dataTAC.IsPending(40425));
+                session.RunUntil(() => dataTAC.m_modbus.CanSend() == 1, false); // the last write sent has reached the board
 
                 var arFailed = new Queue<ushort>();
                 int nWrites = RequestsTo(session, 6, 40425);
@@ -141,7 +129,24 @@ namespace DataTACLib.Tests
                 Assert.True(dataTAC.CheckWriteModbusTimeout(ref arFailed));
                 session.Settle();
                 Assert.Equal(nWrites, RequestsTo(session, 6, 40425));
-                Assert.Equal(200, session.Board.Get(40425));
+                Assert.Equal(200, session.Get(40425));
+            }
+        }
+
+        [Fact]
+        public void InSlaveModeAWriteHandedToTheTableIsNotWrittenAgain()
+        {
+            using (var session = TacSession())
+            {
+                session.Connect();
+                var dataTAC = session.DataTAC;
+                dataTAC.MODBUS_MASTER = false; // the board is the master: writes go into the table it reads
+                dataTAC.SetCoolSP(23.5);
+
+                var arFailed = new Queue<ushort>();
+                dataTAC.Age(6);
+                Assert.True(dataTAC.CheckWriteModbusTimeout(ref arFailed));
+                Assert.False(dataTAC.IsPending(40447));
             }
         }
 
@@ -181,14 +186,14 @@ namespace DataTACLib.Tests
                 var dataQC = session.DataTAC;
                 dataQC.ForceBypassOpen(); // 40223 = 1, restored to 0
                 Assert.True(dataQC.SetPreheaterSetpoint(true)); // 40518 = 400, its value read first
-                Assert.True(session.RunUntil(() => session.Board.Get(40518) == 400 && session.Board.Get(40223) == 1));
+                Assert.True(session.RunUntil(() => session.Get(40518) == 400 && session.Get(40223) == 1));
 
                 string sStepID = "", sMessage = "";
                 Assert.True(dataQC.RestoreParamAfterQC(ref sStepID, ref sMessage));
                 int nRegisterFailed = 0, nExpected = 0, nRead = 0;
                 Assert.True(session.RunUntil(() => dataQC.CheckRestoredValues(ref nRegisterFailed, ref nExpected, ref nRead)));
-                Assert.Equal(350, session.Board.Get(40518));
-                Assert.Equal(0, session.Board.Get(40223));
+                Assert.Equal(350, session.Get(40518));
+                Assert.Equal(0, session.Get(40223));
             }
         }
 

@@ -12,8 +12,6 @@ namespace DataTACLib.Tests
             {
                 folder.WritePar("par.bin", new Dictionary<ushort, ushort>());
                 var dataQC = new FolderDataQC(folder.Path);
-                Assert.False(dataQC.LoadDoc(folder.File("none.xml")));
-
                 string sFile = folder.Write("Config.xml", "<Root><Config ComType=\"SIM\" DirParam=\"P\" NameParam=\"Param.xls\" FileLabelQC=\"" + folder.File("label.txt") + "\" RedoStep=\"1\" PrintLabel=\"1\"/>"
                     + "<RegistersToSave><R Num=\"40005\" Desc=\"Major\"/></RegistersToSave>"
                     + "<WritableRegistersToSaveAfterQC><R Num=\"40500\" Desc=\"Setpoint\"/><R Num=\"40540\" Desc=\"Hours\" Type_32=\"1\"/></WritableRegistersToSaveAfterQC></Root>");

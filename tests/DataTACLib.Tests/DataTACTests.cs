@@ -140,5 +140,22 @@ namespace DataTACLib.Tests
                 Assert.Equal(4, lines.Length);
             }
         }
+
+        [Fact]
+        public void ARunOfMoreThan120RegistersSavesEachRegisterOnce()
+        {
+            using (var folder = new TestFolder())
+            {
+                folder.WritePar("par.bin", new Dictionary<ushort, ushort>());
+                var registers = new System.Text.StringBuilder();
+                for (int n = 41000; n < 41138; n++)
+                    registers.AppendFormat("<R Num=\"{0}\" Desc=\"R\"/>", n);
+                var dataTAC = new FolderDataTAC(folder.Path);
+                Assert.True(dataTAC.LoadDoc(folder.Write("Config.xml", "<Root><Config ComType=\"SIM\"/><RegistersToSave>" + registers + "</RegistersToSave></Root>")));
+
+                Assert.True(dataTAC.SaveRegisters(folder.File("regs.csv")));
+                Assert.Equal(1 + 138, File.ReadAllLines(folder.File("regs.csv")).Length);
+            }
+        }
     }
 }
