@@ -125,7 +125,7 @@ namespace DataTACLib
         /// </summary>
         public DataTAC()
         {
-            if (m_sDirApp.IndexOf("file:") == 0) // "file:\" on Windows, "file:" under Mono
+            if (m_sDirApp.IndexOf("file:") == 0)
                 m_sDirApp = m_sDirApp.Remove(0, m_sDirApp.IndexOf("file:\\") == 0 ? 6 : 5);
 
             MODBUS_MASTER = true;

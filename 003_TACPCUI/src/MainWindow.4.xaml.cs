@@ -233,7 +233,7 @@ namespace TAC_PC_UI
 
             bool bAcceptInput = true;
             // Only the digital-input, COM and AESIM sources accept start and speed input, and only
-            // when the mode is neither NONE nor DEFROST. Every other source, including the
+            // when the mode is neither UNDEFINED nor DEFROST. Every other source, including the
             // display, disables them here.
             switch (eControlBy)
             {

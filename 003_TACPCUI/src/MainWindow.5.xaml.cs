@@ -627,7 +627,7 @@ namespace TAC_PC_UI
          bool bResetFromStop = (nTsHour < 0) || (nTsMinute < 0);
 
          // A speed of zero with a real operating mode is inconsistent, so the slot is reset to
-         // mode NONE with setpoint -1; the same reset is copied to the days the grouped entry
+         // mode UNDEFINED with setpoint -1; the same reset is copied to the days the grouped entry
          // covers.
          if ((nTsSpeed == 0) && (nTsMode != DataTAC.OPERATING_MODE.UNDEFINED))
          {

@@ -535,7 +535,7 @@ namespace TAC_PC_UI
             }
 
 
-            // The speed control is hidden when the mode is SPEED_FIX or OFF.
+            // The speed control is hidden when the mode is CAs or OFF.
             imageTS_ButtonSpeed.Visibility =
             labelTS_ButtonSpeed.Visibility =
             rectangleTS_ButtonSpeed.Visibility = ((operatingMode != DataTAC.OPERATING_MODE.CAs) && (operatingMode != DataTAC.OPERATING_MODE.OFF)) ? Visibility.Visible : Visibility.Hidden;

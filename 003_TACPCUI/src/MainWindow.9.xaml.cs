@@ -1040,7 +1040,7 @@ namespace TAC_PC_UI
 
             SNavigationContainer = AddTo(mainGrid, new Grid { Name = "SNavigationContainer" });
 
-            // Finestra
+            // Window
             Title = "TAC PC UI";
             Width = 800;
             Height = 600;
@@ -1077,6 +1077,17 @@ namespace TAC_PC_UI
             // A press on a slot's name goes to the slot's rectangle beneath it.
             foreach (TextBox slot in new[] { TS1, TS2, TS3, TS4, TS5, TS6 })
                 slot.IsHitTestVisible = false;
+            // The clogging bars show a colour and take no press.
+            rectangleMaintenanceClogSup.IsHitTestVisible = rectangleMaintenanceClogExh.IsHitTestVisible = false;
+
+            // The text a markup would have given the labels that the code reads before it writes them.
+            foreach (Label label in new[] { labelSetHour, labelSetMinute, labelSetDay, labelSetMonth, labelSetYear,
+                ControlTextHeatSetpointT, ControlTextCoolSetpointT, ControlTextFreecoolSetpointT, labelTS_SP_HEAT_T, labelTS_SP_COOL_T,
+                labelBypassOFF_From_Day_Set, labelBypassOFF_From_Month_Set, labelBypassOFF_To_Day_Set, labelBypassOFF_To_Month_Set,
+                labelHeatOFF_From_Day_Set, labelHeatOFF_From_Month_Set, labelHeatOFF_To_Day_Set, labelHeatOFF_To_Month_Set,
+                labelCoolOFF_From_Day_Set, labelCoolOFF_From_Month_Set, labelCoolOFF_To_Day_Set, labelCoolOFF_To_Month_Set })
+                label.Content = "0";
+            labelTS_Hour.Content = labelTS_Minute.Content = "--";
 
             // Banner on top, the screens in the middle, the status bar below.
             foreach (double dHeight in new[] { 1.0, 8.0, 1.0 })
@@ -1087,18 +1098,40 @@ namespace TAC_PC_UI
             Grid.SetRow(SNavigationContainer, 3);
             LayOut(BannerContainer);
             LayOut(StatusContainer);
+            // The screens share the whole area, but for the control screen, which takes its upper
+            // half, and its setpoints, shown with it in the lower half.
+            CanvasContainer.RowDefinitions.Add(new RowDefinition());
+            CanvasContainer.RowDefinitions.Add(new RowDefinition());
             foreach (UIElement screen in CanvasContainer.Children)
             {
+                Grid.SetRowSpan(screen, 2);
                 if (screen is Grid)
                     LayOut((Grid)screen);
+            }
+            Grid.SetRowSpan(ControlScreen, 1);
+            Grid.SetRowSpan(ControlSetpoints, 1);
+            Grid.SetRow(ControlSetpoints, 1);
+            ControlSetpoints.SetBinding(VisibilityProperty, new System.Windows.Data.Binding("Visibility") { Source = ControlScreen });
+
+            // The overview's drawing at the top left, and each part and value at a place of its own,
+            // four to a row.
+            foreach (Canvas synoptic in new[] { SynopticPX, SynopticRX })
+            {
+                for (int i = 0; i < synoptic.Children.Count; i++)
+                {
+                    int nPlace = i - 1;
+                    Canvas.SetLeft(synoptic.Children[i], i == 0 ? 0 : 20 + 190 * (nPlace % 4));
+                    Canvas.SetTop(synoptic.Children[i], i == 0 ? 0 : 20 + 40 * (nPlace / 4));
+                }
             }
         }
 
         /// <summary>
         /// The plainest layout: the children of a grid take its cells in turn, four to a row, all
-        /// of one size, so that each control is seen and can be pressed. A control that follows a
-        /// Shape or a Button lies on it in the same cell, as a label or a picture on its button. A
-        /// shape with no fill takes the idle light grey and a picture with no source a blank one,
+        /// of one size, so that each control is seen and can be pressed. The face of a button lies
+        /// on it in the same cell: a picture or a text box that follows a Shape or a Button, or a
+        /// label that follows a rectangle taking presses. Any other control, such as a caption,
+        /// takes a cell of its own. A shape with no fill takes the idle light grey and a picture with no source a blank one,
         /// since WPF hit-tests neither without them. Nested grids are laid out alike.
         /// </summary>
         private static void LayOut(Grid grid)
@@ -1108,7 +1141,9 @@ namespace TAC_PC_UI
             UIElement previous = null;
             foreach (UIElement child in grid.Children)
             {
-                if (!(previous is Shape || previous is Button) || child is Shape || child is Button)
+                bool bFace = (previous is Shape || previous is Button) && (child is Image || child is TextBox)
+                    || (previous is Rectangle && previous.IsHitTestVisible && child is Label);
+                if (!bFace)
                     nCell++;
                 Grid.SetRow(child, nCell / nColumns);
                 Grid.SetColumn(child, nCell % nColumns);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Threading;
 using TAC_PC_UI;
 using Xunit;
@@ -35,6 +36,31 @@ namespace DataTACLib.Tests
             var row = new ShowDataTAC { REGISTER = nRegister, NAME_TEXT = sName, ValueType = valueType, CONDITION_TO_SHOW = sCondition };
             row.TYPE = type;
             return row;
+        }
+
+        [Fact]
+        public void TheShippedSimulationPassesTheStartUpCheckAfterCommissioning()
+        {
+            string sDir = Path.GetDirectoryName(typeof(ShowDataTAC).Assembly.Location);
+            using (var folder = new TestFolder())
+            {
+                File.Copy(Path.Combine(sDir, "par.bin"), folder.File("par.bin"));
+                Directory.CreateDirectory(folder.File("26006"));
+                foreach (string sFile in Directory.GetFiles(Path.Combine(sDir, "26006")))
+                    File.Copy(sFile, Path.Combine(folder.File("26006"), Path.GetFileName(sFile)));
+                var dataTAC = new FolderDataTAC(folder.Path);
+                Assert.True(dataTAC.LoadDoc(Path.Combine(sDir, "Config.xml")));
+                Assert.True(dataTAC.HasValidGeneralDataFromBoardAsynchronous());
+                dataTAC.FactoryResetDone = DataTAC.FACTORY_RESET.DONE;
+
+                // Commissioning (MainWindow.5): the unit's type, then no kit CA; then a tick.
+                dataTAC.SetRecTypeCB(dataTAC.FindRecTypeFromSimPar("PX", "GLOBAL", "05", "ALU"));
+                dataTAC.SetKitCA(false);
+                dataTAC.ReadRegistersAsynchronous();
+                Assert.True(dataTAC.GetInfoFeedback());
+                Assert.True(dataTAC.GetSetpointFan(DataTAC.AIR_HANDLING_UNIT.SUPPLY) >= 0);
+                Assert.True(dataTAC.GetSetpointFan(DataTAC.AIR_HANDLING_UNIT.EXHAUST) >= 0);
+            }
         }
 
         [Fact]
