@@ -1234,7 +1234,7 @@ namespace DataTACLib
         {
             m_bReadGroupAS = bRead;
         }
-        public void ReadGroupTS(Boolean bRead, Int16 nIndexTS, Int16 nIndexDay)
+        public void ReadGroupTS(Boolean bRead, Int16 nIndexTS = -1, Int16 nIndexDay = -1)
         {
             m_bReadGroupTS = bRead;
             m_nReadIndexTS = nIndexTS;

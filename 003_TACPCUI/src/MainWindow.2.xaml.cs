@@ -278,6 +278,7 @@ namespace TAC_PC_UI
             m_nSelAuto = -1;
             m_nSelSpeed = -1;
             m_bConnected = false;
+            m_dataTAC.Reset(false); // a restart identifies the board anew
 
             // Every timer is stopped and gets its interval back. After a reload, no screen or
             // command cycle carries on from the previous configuration.

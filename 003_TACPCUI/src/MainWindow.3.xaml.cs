@@ -105,6 +105,14 @@ namespace TAC_PC_UI
             }
 
 
+            // After a factory reset (a confirmed write to 40251) reads wait for the start timer,
+            // which takes over again as at start-up.
+            if (m_dataTAC.FactoryResetDone == DataTAC.FACTORY_RESET.DOING)
+            {
+                m_timerStartCom.IsEnabled = true;
+                return;
+            }
+
             //Read Registers
             if (!m_dataTAC.WritingRegister())
             {

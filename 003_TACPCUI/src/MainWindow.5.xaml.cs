@@ -537,7 +537,7 @@ namespace TAC_PC_UI
                m_timerTimeSchedules.IsEnabled = true;
                return;
             }
-            m_dataTAC.ReadGroupTS(true, m_nIndexTS, m_nIndexDay);
+            m_dataTAC.ReadGroupTS(true);
             // The BS group is re-read once every 11 unforced refreshes, because the counter is
             // compared before it is incremented.
             if (m_nQTickShow++ == 10)

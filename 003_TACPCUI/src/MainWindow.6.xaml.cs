@@ -395,7 +395,7 @@ namespace TAC_PC_UI
                     operatingModeTS = (operatingModeTS == operatingMode) ? DataTAC.OPERATING_MODE.OFF : operatingMode;
                 }
 
-                else if ((operatingMode == DataTAC.OPERATING_MODE.LS) || (operatingMode == DataTAC.OPERATING_MODE.CPf))
+                else if ((operatingMode == DataTAC.OPERATING_MODE.LS) || (operatingMode == DataTAC.OPERATING_MODE.CPf) || (operatingMode == DataTAC.OPERATING_MODE.CPs))
                 {
                     // In VAV or CP the slot cycles through three states. Going up, the order is
                     // OFF, then the unit's mode, then CAV or ERP, then back to OFF. Going down,
@@ -521,7 +521,7 @@ namespace TAC_PC_UI
             {
                 labelTS_Mode_Set.Content = Properties.Resources.BS_S_CA;
             }
-            else if (operatingMode == DataTAC.OPERATING_MODE.CPf)
+            else if (operatingMode == DataTAC.OPERATING_MODE.CPf || operatingMode == DataTAC.OPERATING_MODE.CPs)
             {
                 labelTS_Mode_Set.Content = Properties.Resources.BS_S_CP;
             }

@@ -57,7 +57,7 @@ namespace TAC_PC_UI
 
 			// The pressure alarm controls appear only when the flow unit is not a percentage and
 			// the unit runs at constant flow or constant pressure.
-			labelPaAlarm.Visibility = buttonMaintenancePa.Visibility = (!(sFlowUnit == "%") && ((opMode == DataTAC.OPERATING_MODE.CA) || (opMode == DataTAC.OPERATING_MODE.CPf))) ? Visibility.Visible : Visibility.Collapsed;
+			labelPaAlarm.Visibility = buttonMaintenancePa.Visibility = (!(sFlowUnit == "%") && ((opMode == DataTAC.OPERATING_MODE.CA) || (opMode == DataTAC.OPERATING_MODE.CPf) || (opMode == DataTAC.OPERATING_MODE.CPs))) ? Visibility.Visible : Visibility.Collapsed;
 			// The reset button and clogging bars also need the pressure alarm switched on, so they
 			// are hidden when the button reads the OFF text.
 			buttonMaintenancePaInit.Visibility = labelMaintenanceClogSup.Visibility = rectangleMaintenanceClogSup.Visibility = labelMaintenanceClogExh.Visibility = rectangleMaintenanceClogExh.Visibility = (labelPaAlarm.Visibility == Visibility.Visible && buttonMaintenancePa.Content.ToString() != Properties.Resources.ID_OFF) ? Visibility.Visible : Visibility.Collapsed;
@@ -604,6 +604,9 @@ namespace TAC_PC_UI
 
 		private void labelActiveAlarm_MouseDown(object sender, MouseButtonEventArgs e)
 		{
+			// The label is empty when there is no alarm, and a popup with nothing to show closes itself.
+			if (m_arActiveAlarms.Count == 0)
+				return;
 			PopupMes pm = new PopupMes(m_arActiveAlarms, m_arLevelActiveAlarms, 0);
 			pm.Title = string.Format("{0}", Properties.Resources.AL_ACTIVES);
 			pm.ShowDialog();

@@ -220,8 +220,8 @@ namespace TAC_PC_UI
 
         /// <summary>
         /// Filters input as the user types. Characters that are not allowed are removed, and the
-        /// text is cut to a maximum length: 4 for temperature, voltage and RPM step; 3 for airflow,
-        /// pressure and percentage; 15 for IP; 6 otherwise. Truncation happens before filtering, so
+        /// text is cut to a maximum length: 4 for temperature, voltage and RPM step; 3 for constant
+        /// pressure, pressure and percentage; 15 for IP; 6 otherwise. Truncation happens before filtering, so
         /// removed characters still count toward the length.
         /// </summary>
         public string CorrectEditingValue(string sEditingValue)
@@ -247,7 +247,7 @@ namespace TAC_PC_UI
                     if (arrSeparator.Length > 2)
                         sEditingValue = string.Format("{0}{1}{2}",arrSeparator[0], cValueSeparator, arrSeparator[1]);
                 }
-                else if (ValueType == DataTAC.VALUE_TYPE.AIRFLOW || ValueType == DataTAC.VALUE_TYPE.PRESSURE || ValueType == DataTAC.VALUE_TYPE.PERCENT )
+                else if (ValueType == DataTAC.VALUE_TYPE.PRESSURE_CP || ValueType == DataTAC.VALUE_TYPE.PRESSURE || ValueType == DataTAC.VALUE_TYPE.PERCENT )
                 {
                     nLength = 3;
                 }

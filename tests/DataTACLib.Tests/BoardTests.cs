@@ -35,7 +35,7 @@ namespace DataTACLib.Tests
                 session.Set(40155, 215); // T1
                 session.Set(40161, 88); session.Set(40162, 99); // T7, T8
                 session.Set(40065, 1200); session.Set(40066, 150); session.Set(40067, 55); session.Set(40068, 2300); // supply fan
-                session.Set(41150, 730); // day 2, slot 3 starts 07:30
+                session.Set(41410, 1945); // Sunday (day 6), slot 6 (index 5) starts 19:45
                 session.Set(41804, 1); session.Set(41805, 10); session.Set(41806, 30); session.Set(41807, 4); // heating season
                 session.Set(40400, 5); session.Set(40401, 45); session.Set(40402, 13); session.Set(40403, 24); session.Set(40404, 12); session.Set(40405, 2026); session.Set(40406, 3);
                 session.Connect();
@@ -43,20 +43,20 @@ namespace DataTACLib.Tests
                 dataTAC.ReadGroupST(true);
                 dataTAC.ReadGroupIO(true);
                 dataTAC.ReadGroupBS(true);
-                dataTAC.ReadGroupTS(true, 3, 2);
+                dataTAC.ReadGroupTS(true); // the whole week, as the time-slot screen asks
                 dataTAC.ReadGroupSM(true);
 
                 short s = 0, m = 0, h = 0, d = 0, mo = 0, y = 0, wd = 0;
                 Assert.True(session.RunUntil(() => dataTAC.GetTimeCB(ref s, ref m, ref h, ref d, ref mo, ref y, ref wd) && dataTAC.GetT1() > 0
-                    && dataTAC.GetSeasonPeriod(DataTAC.SEASON_FEATURE.HEATING, ref d, ref mo, ref d, ref mo) && dataTAC.GetTimeSlotHour(ref h, 3, 2)));
+                    && dataTAC.GetSeasonPeriod(DataTAC.SEASON_FEATURE.HEATING, ref d, ref mo, ref d, ref mo) && dataTAC.GetTimeSlotHour(ref h, 5, 6)));
 
                 Assert.Equal(21.5, dataTAC.GetT1());
                 Assert.Equal(9.9, dataTAC.GetT8());
                 short nFlow = 0, nPa = 0, nPWM = 0, nRPM = 0;
                 dataTAC.GetFanInfo(1, ref nFlow, ref nPa, ref nPWM, ref nRPM);
                 Assert.Equal(new short[] { 1200, 150, 55, 2300 }, new[] { nFlow, nPa, nPWM, nRPM });
-                Assert.True(dataTAC.GetTimeSlotHour(ref h, 3, 2) && dataTAC.GetTimeSlotMinute(ref m, 3, 2));
-                Assert.Equal(new short[] { 7, 30 }, new[] { h, m });
+                Assert.True(dataTAC.GetTimeSlotHour(ref h, 5, 6) && dataTAC.GetTimeSlotMinute(ref m, 5, 6));
+                Assert.Equal(new short[] { 19, 45 }, new[] { h, m });
                 short nDayStart = 0, nMonthStart = 0, nDayEnd = 0, nMonthEnd = 0;
                 Assert.True(dataTAC.GetSeasonPeriod(DataTAC.SEASON_FEATURE.HEATING, ref nDayStart, ref nMonthStart, ref nDayEnd, ref nMonthEnd));
                 Assert.Equal(new short[] { 1, 10, 30, 4 }, new[] { nDayStart, nMonthStart, nDayEnd, nMonthEnd });

@@ -86,6 +86,9 @@ namespace DataTACLib.Tests
             Assert.Equal("On", discrete.GetPrintedValue(true));
             Assert.Equal(2, discrete.GetDiscreteValues().Count);
 
+            Assert.Equal("1500", Row(40010, "X", ShowDataTAC.PARAMETER_TYPE.VALUE, DataTAC.VALUE_TYPE.AIRFLOW).CorrectEditingValue("1500")); // m³/h
+            Assert.Equal("250", Row(40010, "X", ShowDataTAC.PARAMETER_TYPE.VALUE, DataTAC.VALUE_TYPE.PRESSURE_CP).CorrectEditingValue("2500"));
+
             temperature.MIN_VALUE = "15";
             temperature.MAX_VALUE = "#40011";
             int nLimit = 0;
