@@ -141,6 +141,7 @@ namespace DataTACLib.Tests
                 session.Connect();
                 var dataTAC = session.DataTAC;
                 dataTAC.MODBUS_MASTER = false; // the board is the master: writes go into the table it reads
+                session.RunUntil(() => dataTAC.m_modbus.CanSend() == 1, false);
                 dataTAC.SetCoolSP(23.5);
 
                 var arFailed = new Queue<ushort>();
