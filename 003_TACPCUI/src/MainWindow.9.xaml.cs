@@ -1126,13 +1126,16 @@ namespace TAC_PC_UI
             }
         }
 
+        private static readonly ImageSource s_blank = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/Images/Blank.png"));
+
         /// <summary>
         /// The plainest layout: the children of a grid take its cells in turn, four to a row, all
         /// of one size, so that each control is seen and can be pressed. The face of a button lies
         /// on it in the same cell: a picture or a text box that follows a Shape or a Button, or a
         /// label that follows a rectangle taking presses. Any other control, such as a caption,
-        /// takes a cell of its own. A shape with no fill takes the idle light grey and a picture with no source a blank one,
-        /// since WPF hit-tests neither without them. Nested grids are laid out alike.
+        /// takes a cell of its own. A shape with no fill takes the idle light grey and a picture
+        /// with no source the one blank picture, since WPF hit-tests neither without them. Nested
+        /// grids are laid out alike.
         /// </summary>
         private static void LayOut(Grid grid)
         {
@@ -1152,7 +1155,7 @@ namespace TAC_PC_UI
                 if (child is Shape && ((Shape)child).Fill == null)
                     ((Shape)child).Fill = Brushes.LightGray;
                 else if (child is Image && ((Image)child).Source == null)
-                    ((Image)child).Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/Images/Blank.png"));
+                    ((Image)child).Source = s_blank;
                 else if (child is Grid)
                     LayOut((Grid)child);
             }

@@ -107,8 +107,14 @@ namespace DataTACLib.Tests
         {
             RunUntil(() => DataTAC.m_modbus.CanSend() == 1 && !DataTAC.WritingRegister());
             Tick();
-            RunUntil(() => DataTAC.m_modbus.CanSend() == 1, false);
+            WaitIdle();
             Tick();
+        }
+
+        /// <summary>Waits, without ticking, until the link has sent and finished all it was given.</summary>
+        public void WaitIdle()
+        {
+            RunUntil(() => DataTAC.m_modbus.CanSend() == 1, false);
         }
 
         public void Dispose()

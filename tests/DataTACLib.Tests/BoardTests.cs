@@ -121,7 +121,7 @@ namespace DataTACLib.Tests
 
                 Assert.Equal(new ushort[] { 40425 }, RunOutRetries(session, 6, dataTAC.CheckWriteModbusTimeout));
                 Assert.False(dataTAC.IsPending(40425));
-                session.RunUntil(() => dataTAC.m_modbus.CanSend() == 1, false); // the last write sent has reached the board
+                session.WaitIdle(); // the last write sent has reached the board
 
                 var arFailed = new Queue<ushort>();
                 int nWrites = RequestsTo(session, 6, 40425);
@@ -141,7 +141,7 @@ namespace DataTACLib.Tests
                 session.Connect();
                 var dataTAC = session.DataTAC;
                 dataTAC.MODBUS_MASTER = false; // the board is the master: writes go into the table it reads
-                session.RunUntil(() => dataTAC.m_modbus.CanSend() == 1, false);
+                session.WaitIdle();
                 dataTAC.SetCoolSP(23.5);
 
                 var arFailed = new Queue<ushort>();
