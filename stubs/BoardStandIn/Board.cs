@@ -2,7 +2,8 @@
 // 127.0.0.1 that answers function 3 from a register map loaded from a file in par.bin's format
 // (4-byte big-endian register/value records), keeps what function 6 writes, and answers a
 // request that touches a register outside its map with exception 2 (illegal data address). It also
-// answers Discover on a UDP port of 127.0.0.1. Nothing of the board's behaviour beyond that.
+// answers Discover on a UDP port of any address of this machine (so ModbusLib's broadcast reaches it),
+// giving 127.0.0.1 as the board's address. Nothing of the board's behaviour beyond that.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,7 +36,7 @@ namespace BoardStandIn
         /// <summary>Listens on 127.0.0.1:nPort (0: a free port) and returns the port.</summary>
         public int Start(int nPort = 0)
         {
-            m_listener = new TcpListener(IPAddress.Loopback, nPort);
+            m_listener = new TcpListener(IPAddress.Any, nPort);
             m_listener.Start();
             new Thread(Accept) { IsBackground = true }.Start();
             return ((IPEndPoint)m_listener.LocalEndpoint).Port;
@@ -52,11 +53,11 @@ namespace BoardStandIn
         private UdpClient m_udp;
 
         /// <summary>
-        /// Answers "DISCOVER" datagrams on 127.0.0.1:nPort with "TAC;MAC address;127.0.0.1;board".
+        /// Answers "DISCOVER" datagrams on nPort of any address with "TAC;MAC address;127.0.0.1;board".
         /// </summary>
         public void AnswerDiscover(int nPort, string sMacAddress, string sBoard)
         {
-            m_udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, nPort));
+            m_udp = new UdpClient(new IPEndPoint(IPAddress.Any, nPort));
             UdpClient udp = m_udp;
             new Thread(() =>
             {
@@ -180,7 +181,7 @@ namespace BoardStandIn
 
         /// <summary>
         /// BoardStandIn board.bin [port]: serves the map on 127.0.0.1 (port 502 by default) and
-        /// answers Discover on 127.0.0.1:30303, ModbusLib's Discover port, until Enter.
+        /// answers Discover on UDP port 30303, ModbusLib's Discover port, until Enter.
         /// </summary>
         public static void Main(string[] args)
         {
@@ -192,7 +193,7 @@ namespace BoardStandIn
             Board board = Load(args[0]);
             int nPort = board.Start(args.Length > 1 ? Convert.ToInt32(args[1]) : 502);
             board.AnswerDiscover(30303, "00:00:00:00:00:01", "CB4 TAC6");
-            Console.WriteLine("Board stand-in: Modbus TCP on 127.0.0.1:{0}, {1} registers; Discover on 127.0.0.1:30303. Enter stops it.", nPort, board.Registers.Count);
+            Console.WriteLine("Board stand-in: Modbus TCP on 127.0.0.1:{0}, {1} registers; Discover on UDP port 30303. Enter stops it.", nPort, board.Registers.Count);
             Console.ReadLine();
             board.Stop();
         }

@@ -28,6 +28,25 @@ namespace DataTACLib.Tests
         }
 
         [Fact]
+        public void DiscoverFindsTheBoardAsTheProgramsDiscoveryAsks()
+        {
+            using (var session = TacSession())
+            {
+                session.Connect();
+                session.Board.AnswerDiscover(30303, "00:00:00:00:00:01", "CB4 TAC6");
+                var found = new System.Collections.Concurrent.BlockingCollection<ModbusLib.DiscoveredEventArgs>();
+                var modbus = session.DataTAC.m_modbus;   // as MainWindow.7 hands it to FormDiscover
+                modbus.m_modbusEventHandler.RaiseDiscoveredEvent += (s, e) => found.Add(e);
+                modbus.Discover(true);
+                ModbusLib.DiscoveredEventArgs board;
+                Assert.True(found.TryTake(out board, 5000));
+                modbus.Discover(false);
+                Assert.Equal("TAC", board.Type);
+                Assert.Equal("127.0.0.1", board.IPAdddress[0]);
+            }
+        }
+
+        [Fact]
         public void PollsTheReadGroupsThroughTheTypedGetters()
         {
             using (var session = TacSession())
