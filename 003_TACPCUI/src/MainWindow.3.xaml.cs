@@ -60,7 +60,8 @@ namespace TAC_PC_UI
         private void timerTickCom_Tick(object sender, EventArgs e)
         {
             // The timer is stopped while the tick runs so a slow pass cannot overlap the next
-            // tick; every exit path except an unexpected exception turns it back on.
+            // tick; every exit path except an unexpected exception turns it back on, but for the
+            // factory-reset exit, which hands over to the start timer instead.
             m_timerCom.IsEnabled = false;
 
             try

@@ -492,6 +492,9 @@ namespace TAC_PC_UI
          double fSetHeat = 0.0, fSetCool = 0.0;
          if (bForceRefresh == false)
          {
+            // The week is asked for before the shown slot's values are read, so that a slot not
+            // read yet arrives by a later tick.
+            m_dataTAC.ReadGroupTS(true);
             if (!m_dataTAC.GetChangeOver(ref nUserMode))
             {
                m_timerTimeSchedules.IsEnabled = true;
@@ -537,7 +540,6 @@ namespace TAC_PC_UI
                m_timerTimeSchedules.IsEnabled = true;
                return;
             }
-            m_dataTAC.ReadGroupTS(true);
             // The BS group is re-read once every 11 unforced refreshes, because the counter is
             // compared before it is incremented.
             if (m_nQTickShow++ == 10)

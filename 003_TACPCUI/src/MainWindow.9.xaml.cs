@@ -895,10 +895,10 @@ namespace TAC_PC_UI
             labelSetYear.MouseDown += RectangleSetYear_MouseDown;
             timeDatePus = AddTo(DateTime, new Rectangle { Name = "timeDatePus" });
             timeDatePus.MouseDown += timeDatePus_MouseDown;
-            AddTo(DateTime, new Label()).MouseDown += timeDatePus_MouseDown;
+            AddTo(DateTime, new Label { Content = "+" }).MouseDown += timeDatePus_MouseDown;
             timeDateMinus = AddTo(DateTime, new Rectangle { Name = "timeDateMinus" });
             timeDateMinus.MouseDown += timeDateMinus_MouseDown;
-            AddTo(DateTime, new Label()).MouseDown += timeDateMinus_MouseDown;
+            AddTo(DateTime, new Label { Content = "-" }).MouseDown += timeDateMinus_MouseDown;
 
             // Impostazioni
             Setup = AddTo(CanvasContainer, new Grid { Name = "Setup" });
@@ -1134,8 +1134,8 @@ namespace TAC_PC_UI
         /// on it in the same cell: a picture or a text box that follows a Shape or a Button, or a
         /// label that follows a rectangle taking presses. Any other control, such as a caption,
         /// takes a cell of its own. A shape with no fill takes the idle light grey and a picture
-        /// with no source the one blank picture, since WPF hit-tests neither without them. Nested
-        /// grids are laid out alike.
+        /// with no source the one blank picture, since WPF hit-tests neither without them. A nested
+        /// grid takes a whole row and is laid out alike.
         /// </summary>
         private static void LayOut(Grid grid)
         {
@@ -1148,8 +1148,19 @@ namespace TAC_PC_UI
                     || (previous is Rectangle && previous.IsHitTestVisible && child is Label);
                 if (!bFace)
                     nCell++;
+                else if (child is Image)
+                    // the control under a picture takes presses only while the picture is enabled
+                    ((FrameworkElement)previous).SetBinding(IsEnabledProperty, new System.Windows.Data.Binding("IsEnabled") { Source = child });
+                if (child is Grid)
+                {
+                    // a nested grid takes a whole row of its own
+                    nCell = (nCell + nColumns - 1) / nColumns * nColumns;
+                    Grid.SetColumnSpan(child, nColumns);
+                }
                 Grid.SetRow(child, nCell / nColumns);
                 Grid.SetColumn(child, nCell % nColumns);
+                if (child is Grid)
+                    nCell += nColumns - 1;
                 previous = child;
 
                 if (child is Shape && ((Shape)child).Fill == null)
