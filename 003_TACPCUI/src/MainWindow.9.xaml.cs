@@ -1159,8 +1159,6 @@ namespace TAC_PC_UI
                 }
                 Grid.SetRow(child, nCell / nColumns);
                 Grid.SetColumn(child, nCell % nColumns);
-                if (child is Grid)
-                    nCell += nColumns - 1;
                 previous = child;
 
                 if (child is Shape && ((Shape)child).Fill == null)
@@ -1168,7 +1166,10 @@ namespace TAC_PC_UI
                 else if (child is Image && ((Image)child).Source == null)
                     ((Image)child).Source = s_blank;
                 else if (child is Grid)
+                {
+                    nCell += nColumns - 1; // the rest of its row stays free
                     LayOut((Grid)child);
+                }
             }
             for (int i = 0; i < nColumns; i++)
                 grid.ColumnDefinitions.Add(new ColumnDefinition());
