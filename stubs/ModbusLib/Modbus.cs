@@ -92,8 +92,8 @@ namespace ModbusLib
         public int ResponseTimeout = 1000;
         // Where Discover asks for boards: a UDP datagram "DISCOVER" every second, answered by
         // "type;MAC address;IP address;board" from each board.
-        private string DiscoverAddress = "255.255.255.255";
-        private int DiscoverPort = 30303;
+        private const string DiscoverAddress = "255.255.255.255";
+        private const int DiscoverPort = 30303;
         private UdpClient m_udpDiscover;
 
         private int m_nOffsetAddress = 0;
