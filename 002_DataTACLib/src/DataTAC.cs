@@ -347,7 +347,8 @@ namespace DataTACLib
                 // below fail. Only the serial number reads affect bRes.
                 Int16 nValue16 = -2;
 
-                GetRegisterValueReceived(Convert.ToUInt16(m_sModbusAddress), 40003, ref m_nCIDFromBoard, !MODBUS_MASTER);
+                if (!GetRegisterValueReceived(Convert.ToUInt16(m_sModbusAddress), 40003, ref m_nCIDFromBoard, !MODBUS_MASTER))
+                    m_nCIDFromBoard = -1; // not arrived yet: asked for again on the next call
 
                 // In SIM, Simulation board does not have CID, we put common CID : App15.40
                 if (m_nCIDFromBoard == 0 && m_bSimMode)
@@ -635,7 +636,7 @@ namespace DataTACLib
             if (!m_bSimMode)
                 WriteValueToControlBoard((nRecType < 0) ? m_nRecCID_PS : nRecType, 40600, true);
             else
-                ReloadSimParDef(nRecType);
+                ReloadSimParDef((nRecType < 0) ? m_nRecCID_PS : nRecType);
 
             return true;
         }
@@ -764,7 +765,7 @@ namespace DataTACLib
                     ReadModbusRegisters(nAddress, nStartRegister, nQRegister);
                     return;
                 }
-            } while (nStartRegister != 0 && nQRegister != 0);
+            } while (nStartRegister == 0 || nQRegister == 0);
         }
 
         /// <summary>
@@ -2956,16 +2957,15 @@ namespace DataTACLib
         /// </summary>
         public Boolean SaveRegisters(String sFile)
         {
+            System.IO.StreamWriter writer = null;
             try
             {
-                System.IO.StreamWriter writer = null;
-                // An existing file is overwritten. Only the application folder is created, not the
-                // folder of sFile.
+                // An existing file is overwritten. The folder of sFile is created if it is missing.
                 if (File.Exists(sFile))
                     writer = new System.IO.StreamWriter(sFile, false);
                 else
                 {
-                    Directory.CreateDirectory(m_sDirApp);
+                    Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(sFile)));
                     // Create a file to write to.
                     writer = File.CreateText(sFile);
                 }
@@ -3015,12 +3015,12 @@ namespace DataTACLib
                     }
                 }
 
-                // The writer is only closed on success; after an exception the file handle stays
-                // open until it is collected.
                 writer.Close();
             }
             catch (Exception e)
             {
+                if (writer != null)
+                    writer.Close();
                 Console.WriteLine("The file could not be written:");
                 Console.WriteLine(e.Message);
                 return false;
@@ -3639,8 +3639,8 @@ namespace DataTACLib
                             sBefore = sExpression.Substring(posOperator + 1, (i - 1));
                         nTrigo--; // number is before ( , remove number lenght
                         dResult = ComputeExpression(sBefore, bBoolean);
-                        if (dResult == EXP_ERROR_CODE)
-                            return dResult;
+                        if (dResult == (Int32)EXP_ERROR_CODE)
+                            return EXP_ERROR_CODE;
                         sNumber = String.Format("{0:0.0}", dResult);
                         break;
                     }
@@ -3656,17 +3656,18 @@ namespace DataTACLib
                         {// check for an exact match
                             if (posOppenning == 0)
                             {
-                                // search sring for first parenthese
-                                var sNumberTmp = sExpression.Substring(posOperator - ((i + 1) * nNeg), posClosing - 1);
+                                // search sring for first parenthese: the text just inside the brackets
+                                var sNumberTmp = sExpression.Substring(bLeft ? (posOperator - i - posClosing + 1) : (posOperator + i + 1), posClosing - 1);
 
                                 dResult = ComputeExpression(sNumberTmp, bBoolean);
-                                if (dResult == EXP_ERROR_CODE)
-                                    return dResult;
-                                sNumber = String.Format("{0:0.0}", dResult);
+                                if (dResult == (Int32)EXP_ERROR_CODE)
+                                    return EXP_ERROR_CODE;
+                                // The terms scanned before the group stay in the operand, beside its value.
+                                sNumber = bLeft ? String.Format("{0:0.0}", dResult) + sNumber : sNumber + String.Format("{0:0.0}", dResult);
 
                                 // nParenthesesStart marks the outer edge of the bracket group, and
                                 // it overrides the plain index computed below.
-                                nParenthesesStart = (short)(bLeft ? (posOperator - 1 - ((i + 1) * nNeg)) : (posOperator - ((i + 1) * nNeg) + posClosing));
+                                nParenthesesStart = (short)(bLeft ? (posOperator - i - posClosing) : (posOperator - ((i + 1) * nNeg) + posClosing));
                                 break;
                             }
                             posOppenning--;
@@ -3690,8 +3691,8 @@ namespace DataTACLib
             // The collected text is run through ComputeExpression again; a text with no operator
             // comes back as its own number, and a '#' register reference is resolved.
             double dFinalResult = ComputeExpression(sNumber, bBoolean);
-            if (dFinalResult == EXP_ERROR_CODE)
-                return dFinalResult;
+            if (dFinalResult == (Int32)EXP_ERROR_CODE)
+                return EXP_ERROR_CODE;
             // Example: in "12+3" with the operator at 2, the left scan stops at i = 3, so
             // nIndexStart = 2 - (3 - 1) = 0.
             nIndexStart = nParenthesesStart >= 0 ? nParenthesesStart : posOperator - ((i - nTrigo) * nNeg);

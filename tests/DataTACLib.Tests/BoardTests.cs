@@ -24,6 +24,15 @@ namespace DataTACLib.Tests
                 Assert.Equal(10205, dataTAC.m_versionTAC.GetNumVerBoot());
                 Assert.Equal("00123456789A0001", dataTAC.m_versionTAC.GetSerialNumberFromRegisters());
                 Assert.False(dataTAC.IsBoardSNNull());
+
+                // Asked anew while two writes are queued: read again once they are done
+                session.WaitIdle();
+                dataTAC.Reset(false);
+                dataTAC.SetHeatSP(22.5);
+                dataTAC.SetCoolSP(23.5);
+                Assert.False(dataTAC.HasValidGeneralDataFromBoardAsynchronous());
+                Assert.True(session.RunUntil(() => dataTAC.HasValidGeneralDataFromBoardAsynchronous()));
+                Assert.Equal(DataTAC.TYPE_CB.TAC6, dataTAC.GetTypeCB());
             }
         }
 
@@ -59,14 +68,18 @@ namespace DataTACLib.Tests
                 session.Set(40400, 5); session.Set(40401, 45); session.Set(40402, 13); session.Set(40403, 24); session.Set(40404, 12); session.Set(40405, 2026); session.Set(40406, 3);
                 session.Connect();
                 var dataTAC = session.DataTAC;
-                dataTAC.ReadGroupST(true);
                 dataTAC.ReadGroupIO(true);
+                session.WaitIdle();
+                dataTAC.ReadRegistersAsynchronous(); // the ST slots are off: the first IO block is asked at once
+                Assert.True(dataTAC.IsPending(40111));
+                dataTAC.ReadGroupST(true);
                 dataTAC.ReadGroupBS(true);
                 dataTAC.ReadGroupTS(true); // the whole week, as the time-slot screen asks
                 dataTAC.ReadGroupSM(true);
 
                 short s = 0, m = 0, h = 0, d = 0, mo = 0, y = 0, wd = 0;
-                Assert.True(session.RunUntil(() => dataTAC.GetTimeCB(ref s, ref m, ref h, ref d, ref mo, ref y, ref wd) && dataTAC.GetT1() > 0
+                int nFan = 0;
+                Assert.True(session.RunUntil(() => dataTAC.GetTimeCB(ref s, ref m, ref h, ref d, ref mo, ref y, ref wd) && dataTAC.GetT1() > 0 && dataTAC.GetRegisterValue(ref nFan, 40068, false)
                     && dataTAC.GetSeasonPeriod(DataTAC.SEASON_FEATURE.HEATING, ref d, ref mo, ref d, ref mo) && dataTAC.GetTimeSlotHour(ref h, 5, 6)));
 
                 Assert.Equal(21.5, dataTAC.GetT1());

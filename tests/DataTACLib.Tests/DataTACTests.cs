@@ -105,6 +105,9 @@ namespace DataTACLib.Tests
                 double dError = UInt32.MaxValue; // the error code, converted as the code converts it
                 int nError = (int)dError;
                 Assert.Equal(nError, dataTAC.ComputeExpression("#40010/0"));
+                Assert.Equal(nError, dataTAC.ComputeExpression("1+(#40010/0)")); // a failing group fails the whole
+                Assert.Equal(9, dataTAC.ComputeExpression("(#40010*2)+1"));      // a group left of the operator
+                Assert.Equal(13, dataTAC.ComputeExpression("1+#40010*(2+1)"));   // the terms before a group stay
             }
         }
 
