@@ -141,9 +141,10 @@ namespace DataQCLib {
             catch (SqlException E) { MessageBox.Show(E.Message); return; }
 
             string sQuerry = "";
+            StreamReader srLogFile = null;
             try
             {
-                StreamReader srLogFile = File.OpenText(sQuerryFile);
+                srLogFile = File.OpenText(sQuerryFile);
                 while (srLogFile.Peek() >= 0)
                 {
                     string sLine = srLogFile.ReadLine();
@@ -153,9 +154,10 @@ namespace DataQCLib {
                 }
                 srLogFile.Close();
             }
-            catch (Exception E) { MessageBox.Show(E.Message); }
+            catch (Exception E) { MessageBox.Show(E.Message); if (srLogFile != null) srLogFile.Close(); }
             SqlCommand sqlCommand = new SqlCommand(sQuerry, sqlConnRec);
             sqlCommand.ExecuteNonQuery();
+            sqlConnRec.Close();
             File.Delete(sQuerryFile);
         }
 
@@ -472,7 +474,7 @@ namespace DataQCLib {
             dbConnRec = new OleDbConnection(string.Format("File Name= {0}", m_sUdl_dbLabelSN));
             SqlConnection sqlConnLabel = new SqlConnection(string.Format("Server={0};Database={1};User ID={2};Password={3};", dbConnRec.DataSource, dbConnRec.Database, m_gDB_LabelSN_User, m_gDB_LabelSN_Pswd));
             try { sqlConnLabel.Open(); }
-            catch (SqlException E) { MessageBox.Show(E.Message); return (false); }
+            catch (SqlException E) { MessageBox.Show(E.Message); sqlConnRec.Close(); return (false); }
             sSqlCommand = "SELECT IdCode, CustNr, CustName, RcCode FROM TLabelSN01 WHERE SN = @SN";
             SqlCommand sqlCommandSNs = new SqlCommand(sSqlCommand, sqlConnLabel);
             sqlCommandSNs.Parameters.AddWithValue("@SN", sREC_SN ?? "");
@@ -525,10 +527,12 @@ namespace DataQCLib {
                 // stop the check.
                 if (m_dataParamRec.Rows.Count == 0) {
                     sResult = "Aucune ligne pour ce REC ID";
+                    sqlConnRec.Close();
                     return(false);
                 }
                 else if (m_dataParamRec.Rows.Count > 1) {
                     sResult = "Plusieurs lignes pour ce REC ID";
+                    sqlConnRec.Close();
                     return(false);
                 }
                 else {
@@ -548,10 +552,12 @@ namespace DataQCLib {
                     DataRow[] arDataParamRows = m_dataParam.Select(string.Format("Type = {0}", m_nRecCID_PS));
                     if (arDataParamRows.Length == 0) {
                         sResult = "Aucune ligne pour ce REC ID (PS)";
+                        sqlConnRec.Close();
                         return(false);
                     }
                     else if (arDataParamRows.Length > 1) {
                         sResult = "Plusieurs lignes pour ce REC ID (PS)";
+                        sqlConnRec.Close();
                         return(false);
                     }
                     else {
@@ -567,6 +573,7 @@ namespace DataQCLib {
                         // stops here.
                         if (sTypeRec == "") {
                             sResult = "REC TYPE non déterminé";
+                            sqlConnRec.Close();
                             return(false);
                         }//
                         try { m_nTQ = Convert.ToInt32(arDataParamRows[0][m_dataParam.Columns["% débit max (TQ Mode)"].Ordinal]); }
@@ -706,7 +713,7 @@ namespace DataQCLib {
             OleDbConnection dbConnRec = new OleDbConnection(string.Format("File Name= {0}", m_sUdl_dbEDNAQC));
             SqlConnection sqlConnRec = new SqlConnection(string.Format("Server={0};Database={1};User ID={2};Password={3};", dbConnRec.DataSource, dbConnRec.Database, m_gDB_QC_User, m_gDB_QC_Pswd));
             try { sqlConnRec.Open(); }
-            catch (SqlException E) { MessageBox.Show(E.Message); }
+            catch (SqlException E) { MessageBox.Show(E.Message); return (false); }
 
             string sSqlCommand = string.Format("UPDATE REC_DATA SET SOFTWARE_VERSION = {0}, TAC4_CID = '{1}', DORVENEX_SERIAL_NUMBER = @DorvenexSN, BOOTLOADER_VERSION = {2}, SOFTWARE_BUILD_VERSION = {3} WHERE SERIAL_NUMBER = @SN", 
                 m_versionTAC.GetCurrentNumVSNoBuild(), m_nCIDFromBoard, m_versionTAC.GetNumVerBoot(), m_versionTAC.VER_BUILD);
@@ -798,7 +805,7 @@ namespace DataQCLib {
             OleDbConnection dbConnRec = new OleDbConnection(string.Format("File Name= {0}", m_sUdl_dbEDNAQC));
             SqlConnection sqlConnRec = new SqlConnection(string.Format("Server={0};Database={1};User ID={2};Password={3};", dbConnRec.DataSource, dbConnRec.Database, m_gDB_QC_User, m_gDB_QC_Pswd));
             try { sqlConnRec.Open(); }
-            catch (SqlException E) { MessageBox.Show(E.Message); }
+            catch (SqlException E) { MessageBox.Show(E.Message); return (-1); }
 
             string sSqlCommand = "";
             string sResult = nStatus == 0 ? "Failed" : "Passed";
@@ -857,7 +864,7 @@ namespace DataQCLib {
         public void GetCauseAndDiagnosticError(string sStepID, string sMessageError, ref string sCause, ref string sDiagnostic) {
             sCause = ""; sDiagnostic = "";
             DataRow[] arDataRow = null;
-            if (sStepID == "STEP_ALARMS") arDataRow = m_dataAlarms.Select(string.Format("Alarms='{0}'", sMessageError));
+            if (sStepID == "STEP_ALARMS") arDataRow = m_dataAlarms.Select(string.Format("Alarms='{0}'", sMessageError.Replace("'", "''")));
             else { //if in StepFaults
                 string sFileParamTargetPath = string.Format("{0}\\{1}", m_sFileParamDirTarget, m_sFileParamName);
                 if (!File.Exists(m_sFileSN) || !File.Exists(sFileParamTargetPath)) return;
@@ -866,7 +873,7 @@ namespace DataQCLib {
                 DataSet dataSet = new DataSet();
                 dbAdapa.Fill(dataSet, "StepFaults");
                 DataTable dataStepFaults = dataSet.Tables["StepFaults"];
-                try { arDataRow = dataStepFaults.Select(string.Format("Steps='{0}'", sMessageError)); }
+                try { arDataRow = dataStepFaults.Select(string.Format("Steps='{0}'", sMessageError.Replace("'", "''"))); }
                 catch (SyntaxErrorException) {/*do nothing*/}
             }
             if (arDataRow != null && arDataRow.Length > 0) {
@@ -922,8 +929,8 @@ namespace DataQCLib {
             // 9:05 is written 9:5.
             sqlCommands.Parameters.AddWithValue("@ErrorCode", string.Format("{0} created by {1} at {2}:{3} on {4}/{5}", sNewErrorCode, sOperator, timeCreation.Hour, timeCreation.Minute, timeCreation.Day, timeCreation.Month));
             sqlCommands.Parameters.AddWithValue("@FailedStep", sStepSuccess ?? "");
-            sqlCommands.ExecuteNonQuery();
-            sqlConnRec.Close();
+            try { sqlCommands.ExecuteNonQuery(); }
+            finally { sqlConnRec.Close(); }
         }
         public void StoreErrorcode(string sRecSN, string sErrorCode, string sSolvedBy, int nFailedTestID) {
             //update base DORVENEX

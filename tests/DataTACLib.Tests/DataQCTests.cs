@@ -22,5 +22,21 @@ namespace DataTACLib.Tests
                 Assert.Equal(new List<ushort> { 40005, 40500, 40540 }, dataQC.RegistersToSave);
             }
         }
+
+        [Fact]
+        public void AnAlarmsCauseAndDiagnosticAreFoundForItsText()
+        {
+            using (var folder = new TestFolder())
+            {
+                var alarms = new System.Data.DataTable("Alarms");
+                alarms.Columns.Add("Alarms"); alarms.Columns.Add("Cause"); alarms.Columns.Add("Diagnostic");
+                alarms.Rows.Add("Défaut d'air", "Filtre encrassé", "Changer le filtre");
+                var dataQC = new FolderDataQC(folder.Path) { Alarms = alarms };
+                string sCause = "", sDiagnostic = "";
+                dataQC.GetCauseAndDiagnosticError("STEP_ALARMS", "Défaut d'air", ref sCause, ref sDiagnostic);
+                Assert.Equal("Filtre encrassé", sCause);
+                Assert.Equal("Changer le filtre", sDiagnostic);
+            }
+        }
     }
 }

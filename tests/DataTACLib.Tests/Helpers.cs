@@ -64,5 +64,6 @@ namespace DataTACLib.Tests
         public List<ushort> RegistersToSave { get { return m_arRegToSave; } }
         public string ParamDir { get { return m_sFileParamDir; } }
         public string ParamName { get { return m_sFileParamName; } }
+        public System.Data.DataTable Alarms { set { m_dataAlarms = value; } } // the Alarms sheet that LoadData reads
     }
 }
