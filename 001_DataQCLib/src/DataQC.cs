@@ -232,7 +232,7 @@ namespace DataQCLib {
                     {
                         XmlNode registerNode = node.ChildNodes.Item(nNodeToRead);
                         // Child nodes without attributes, such as comments, are skipped.
-                        if (registerNode == null || registerNode.Attributes.Count == 0) { nNodeToRead++; continue; }
+                        if (registerNode == null || registerNode.Attributes == null || registerNode.Attributes.Count == 0) { nNodeToRead++; continue; }
                         for (Int16 i = 0; registerNode != null && i < registerNode.Attributes.Count; i++) {
                             // Inside each child element, Num must come before Desc and Type_32.
                             // Those two attach to the last register added. A duplicate Num with a

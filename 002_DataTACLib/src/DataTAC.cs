@@ -284,7 +284,7 @@ namespace DataTACLib
                     {
                         XmlNode curDevice = xmlNodeRoot.ChildNodes.Item(i);
 
-                        if (curDevice == null || curDevice.Attributes.Count == 0)
+                        if (curDevice == null || curDevice.Attributes == null || curDevice.Attributes.Count == 0)
                             continue;
 
                         // The attributes are read in document order; Desc and Type_32 attach to

@@ -382,7 +382,7 @@ namespace TAC_PC_UI
                 for (short nParank = 0; configNode != null && nParank < configNode.ChildNodes.Count; nParank++)
                 {
                     XmlNode paramNode = configNode.ChildNodes.Item(nParank);
-                    if (paramNode != null && paramNode.Attributes.Count > 0)
+                    if (paramNode != null && paramNode.Attributes != null && paramNode.Attributes.Count > 0)
                     {
                         string sName = "";
                         string sValue = "";
@@ -435,7 +435,7 @@ namespace TAC_PC_UI
                 for (short nParank = 0; configNode != null && nParank < configNode.ChildNodes.Count; nParank++)
                 {
                     XmlNode paramNode = configNode.ChildNodes.Item(nParank);
-                    if (paramNode != null && paramNode.Attributes.Count > 0)
+                    if (paramNode != null && paramNode.Attributes != null && paramNode.Attributes.Count > 0)
                     {
                         ShowDataTAC paramShowDataTAC = new ShowDataTAC();
                         paramShowDataTAC.SETUP_TYPE = sType;
@@ -617,7 +617,7 @@ namespace TAC_PC_UI
                 for (short nParank = 0; configNode != null && nParank < configNode.ChildNodes.Count; nParank++)
                 {
                     XmlNode paramNode = configNode.ChildNodes.Item(nParank);
-                    if (paramNode != null && paramNode.Attributes.Count > 0)
+                    if (paramNode != null && paramNode.Attributes != null && paramNode.Attributes.Count > 0)
                     {
                         ShowDataTAC paramShowDataTAC = new ShowDataTAC();
                         paramShowDataTAC.SETUP_TYPE = sType;
@@ -790,13 +790,13 @@ namespace TAC_PC_UI
                 for (short nParank = 0; configNode != null && nParank < configNode.ChildNodes.Count; nParank++)
                 {
                     XmlNode paramNode = configNode.ChildNodes.Item(nParank);
-                    if (paramNode != null && paramNode.Attributes.Count > 0)
+                    if (paramNode != null && paramNode.Attributes != null && paramNode.Attributes.Count > 0)
                     {
-                        string sName = "";                        
+                        string sName = paramNode.Attributes["Name"] == null ? "" : paramNode.Attributes["Name"].Value;
                         for (short i = 0; paramNode != null && i < paramNode.Attributes.Count; i++)
                         {
-                            // sName is filled while walking the attributes. A Value attribute that
-                            // comes before Name in the element is therefore never updated.
+                            // sName is read before the walk, so a Value attribute that comes
+                            // before Name in the element is updated too.
                             if (paramNode.Attributes[i].Name == "Name")
                             {
                                 sName = paramNode.Attributes[i].Value;

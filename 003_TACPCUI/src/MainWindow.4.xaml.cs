@@ -169,7 +169,10 @@ namespace TAC_PC_UI
 
             DataTAC.OPERATING_MODE eMode = DataTAC.OPERATING_MODE.UNDEFINED;
             if (!m_dataTAC.GetOperatingModeSet(ref eMode))
+            {
+                m_timerShowControl.IsEnabled = bEnableTimerShowControl;
                 return;
+            }
 
             ControlButtonStart.Tag = string.Format("{0}", nStart);
             ControlButtonStart.Source = ControlButtonStart.Tag.ToString() == "1" ? new BitmapImage(new Uri(@"pack://application:,,,/Images/ControlButtonStop.png")) : new BitmapImage(new Uri(@"pack://application:,,,/Images/ControlButtonStart.png"));

@@ -682,6 +682,7 @@ namespace TAC_PC_UI
          {
             if (!m_dataTAC.GetHeatSP(ref fSetHeat))
             {
+               m_timerTimeSchedules.IsEnabled = true;
                return;
             }
             m_dataTAC.SetTimeSlotSetpointHeat(fSetHeat, nSlot, nDay);
@@ -711,6 +712,7 @@ namespace TAC_PC_UI
          {
             if (!m_dataTAC.GetCoolSP(ref fSetCool))
             {
+               m_timerTimeSchedules.IsEnabled = true;
                return;
             }
             m_dataTAC.SetTimeSlotSetpointCool(fSetCool, nSlot, nDay);

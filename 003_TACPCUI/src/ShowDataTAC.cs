@@ -192,9 +192,8 @@ namespace TAC_PC_UI
             {   // Découpage de l'adresse IP en 4 nombres (Attention gérer une série de points)
                 string[] arrIPString = this.m_sValueText.Split('.');
                 ushort[] arrIPInteger = new ushort[4];
-                // The address is written only when it has exactly four parts and each one parses.
-                // Values above 255 are not rejected here. Overflow beyond ushort raises an
-                // OverflowException, which this catch does not handle.
+                // The address is written only when it has exactly four parts and each one parses
+                // as a ushort. Values above 255 are not rejected here.
                 bool bInsert = (arrIPString.Length == 4);
                 for (short i = 0; bInsert && i < arrIPString.Length; i++)
                 {
@@ -203,6 +202,10 @@ namespace TAC_PC_UI
                         arrIPInteger[i] = Convert.ToUInt16(arrIPString[i]);
                     }
                     catch (FormatException)
+                    {
+                        bInsert = false;
+                    }
+                    catch (OverflowException)
                     {
                         bInsert = false;
                     }
@@ -799,7 +802,7 @@ namespace TAC_PC_UI
 
                         i0--;
                         dbResultOperand = ComputeExpression(sExpResult, bBoolean);
-                        if (dbResultOperand == EXP_ERROR_CODE)
+                        if (dbResultOperand == (int)EXP_ERROR_CODE)
                             return EXP_ERROR_CODE;
                         // The value is re-formatted with one decimal so it can be re-parsed by the
                         // recursive call below.
@@ -822,11 +825,12 @@ namespace TAC_PC_UI
                             // sub-expression. Inner pairs are balanced by the counter.
                             if (nCountOpenParenthesis == 0)
                             {   // On a trouvé la fin de la sous expression on sauvegarde la sous expression
-                                dbResultOperand = ComputeExpression(sExpression.Substring(nIndexOperand - (i1 + 1) * i2, nDeltaIndex - 1), bBoolean);
-                                if (dbResultOperand == EXP_ERROR_CODE)
+                                dbResultOperand = ComputeExpression(sExpression.Substring(bLeft ? nIndexOperand - i1 - nDeltaIndex + 1 : nIndexOperand + i1 + 1, nDeltaIndex - 1), bBoolean);
+                                if (dbResultOperand == (int)EXP_ERROR_CODE)
                                     return EXP_ERROR_CODE;
-                                sOperand = string.Format("{0:0.0}", dbResultOperand);
-                                nNewValueIndex = (short)(bLeft ? nIndexOperand - 1 - (i1 + 1) * i2 : nIndexOperand - (i1 + 1) * i2 + nDeltaIndex);
+                                // The terms gathered before the group stay in the operand, beside its value.
+                                sOperand = bLeft ? string.Format("{0:0.0}", dbResultOperand) + sOperand : sOperand + string.Format("{0:0.0}", dbResultOperand);
+                                nNewValueIndex = (short)(bLeft ? nIndexOperand - i1 - nDeltaIndex : nIndexOperand - (i1 + 1) * i2 + nDeltaIndex);
                                 break;
                             }
                             // Le parenthèse qui vient d'être fermée clôture une des parenthèses que nous avons ouverte
@@ -853,7 +857,7 @@ namespace TAC_PC_UI
             // "#register" is resolved by the fallback branch there.
             dbResultOperand = ComputeExpression(sOperand, bBoolean);
 
-            if (dbResultOperand == EXP_ERROR_CODE)
+            if (dbResultOperand == (int)EXP_ERROR_CODE)
                 return EXP_ERROR_CODE;
 
             nIndexStart = nNewValueIndex >= 0 ? nNewValueIndex : nIndexOperand - (i1 - i0) * i2;

@@ -45,6 +45,8 @@ namespace TAC_PC_UI {
             // counts it up and -1 means idle.
             m_nDiscoverRequest = 0;
             m_modbus.m_modbusEventHandler.RaiseDiscoveredEvent += new EventHandler<DiscoveredEventArgs>(modbus_DiscoveredEvent);
+            // The long-lived Modbus object lets go of the dialog once it is closed.
+            this.Closed += (sender, e) => m_modbus.m_modbusEventHandler.RaiseDiscoveredEvent -= modbus_DiscoveredEvent;
             // The handler is attached before Discover(true) so that replies arriving straight away
             // are not missed.
             m_modbus.Discover(true);
@@ -52,9 +54,10 @@ namespace TAC_PC_UI {
             TimeSpan timerUpdate = new TimeSpan();
             timerUpdate = TimeSpan.FromMilliseconds(10); // ogni 10 ms
             m_timerDiscover.Interval = timerUpdate;
-            // The timer is only configured here; it is first enabled by the discovered event, so
-            // the 200 ms window starts at the first reply.
+            // The timer starts with the broadcast, so the 200 ms window closes the discovery even
+            // when no board answers.
             m_timerDiscover.Tick += new EventHandler(timerDiscover_Tick);
+            m_timerDiscover.IsEnabled = true;
         }
 
         /// <summary>

@@ -42,7 +42,7 @@ namespace DataTACLib.Tests
                 Assert.False(dataTAC.LoadDoc(folder.File("none.xml")));
 
                 string sFile = folder.Write("Config.xml", "<Root><Config ComType=\"TCP/IP\" Port=\"COM4\" Baudrate=\"19200\" Parity=\"E\" HostAddress=\"127.0.0.1\" HostPort=\"1502\" Address=\"7\"/>"
-                    + "<RegistersToSave><R Num=\"40005\" Desc=\"Major\"/><R Num=\"40020\" Type_32=\"1\" Desc=\"Type\"/></RegistersToSave></Root>");
+                    + "<RegistersToSave><R Num=\"40005\" Desc=\"Major\"/><!-- the appliance type --><R Num=\"40020\" Type_32=\"1\" Desc=\"Type\"/></RegistersToSave></Root>");
                 Assert.True(dataTAC.LoadDoc(sFile));
                 Assert.Equal("COM4", dataTAC.m_sPortRTU);
                 Assert.Equal("19200", dataTAC.m_sSpeedRTU);

@@ -71,6 +71,11 @@ namespace DataTACLib.Tests
             Assert.False(Row(40010, "IN_S_T1", ShowDataTAC.PARAMETER_TYPE.VALUE, sCondition: "#40010>3 * #40011!=250").IsParameterVisible());
             Assert.True(Row(40010, "IN_S_T1", ShowDataTAC.PARAMETER_TYPE.VALUE, sCondition: "#40010=1 + (#40010>2 * #40300=6)").IsParameterVisible());
             Assert.False(Row(40010, "IN_S_T1", ShowDataTAC.PARAMETER_TYPE.VALUE, sCondition: "(#40010=1").IsParameterVisible()); // an error hides it
+            Assert.True(Row(40010, "IN_S_T1", ShowDataTAC.PARAMETER_TYPE.VALUE, sCondition: "(#40010>2 * #40300=6) + #40010=1").IsParameterVisible()); // a group left of the operator
+            m_dataTAC.SetSimValue(40550, 3, false);
+            Assert.True(Row(40010, "IN_S_T1", ShowDataTAC.PARAMETER_TYPE.VALUE, sCondition: "#40550=1 + #40550=3 + #40550=8 + ((#40550=4 + #40550=9)*#40003!=26006)").IsParameterVisible()); // the shipped condition: terms before a group stay
+            double dError = UInt32.MaxValue; // the error code, converted as the code converts it
+            Assert.Equal((int)dError, ShowDataTAC.ComputeExpression("1+(1/0)")); // a failing group fails the whole
         }
 
         [Fact]
@@ -105,6 +110,11 @@ namespace DataTACLib.Tests
             temperature.UpdateValueFromEditing();
             Assert.Equal("21.0 °C", temperature.GetPrintedValue(true));
             Assert.Equal(210, m_dataTAC.GetSimValue(40155, false));
+
+            var ip = Row(40700, "X", ShowDataTAC.PARAMETER_TYPE.IP);
+            ip.UpdateEditedValue("192.168.1.70000"); // a part past a ushort: nothing is written
+            ip.UpdateValueFromEditing();
+            Assert.Equal(0, m_dataTAC.GetSimValue(40700, false));
         }
 
         [Fact]
