@@ -797,11 +797,7 @@ namespace TAC_PC_UI
                         {
                             // sName is read before the walk, so a Value attribute that comes
                             // before Name in the element is updated too.
-                            if (paramNode.Attributes[i].Name == "Name")
-                            {
-                                sName = paramNode.Attributes[i].Value;
-                            }
-                            else if (paramNode.Attributes[i].Name == "Value" && mapInternalValues.ContainsKey(sName))
+                            if (paramNode.Attributes[i].Name == "Value" && mapInternalValues.ContainsKey(sName))
                             {
                                 paramNode.Attributes[i].Value = mapInternalValues[sName];
                             }
